@@ -1,0 +1,499 @@
+using System;
+using System.Data.OleDb;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+
+namespace _0_ГЛР_DORRERA_24
+{
+	[StandardModule]
+	internal sealed class L_Отчёты
+	{
+		/// <summary>
+		/// Optimization and inlining are turned off for this method.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoOptimization | MethodImplOptions.NoInlining)]
+		public static void L_Форма_14_ФГИС_лесн(string mySub, string myLesn)
+		{
+			OleDbConnection oleDbConnection = new OleDbConnection();
+			oleDbConnection.ConnectionString = string.Format(mdlПараметры.strConnBD, mdlПараметры.strBD);
+			oleDbConnection.Open();
+			try
+			{
+				string text = "";
+				string value = "";
+				string value3 = "";
+				string text2;
+				int num2 = 0;
+				int num3 = 0;
+				OleDbCommand oleDbCommand = new OleDbCommand();
+				OleDbDataReader reader;
+				string text3 = Directory.GetCurrentDirectory() + "\\Шаблоны\\" + "14-ГЛР_шаблон.xlsx";
+				// Dir returns an empty string when the template is missing, in which case the
+				// method returns before any Excel instance is created.
+				bool flag = Operators.CompareString(FileSystem.Dir(text3, Microsoft.VisualBasic.FileAttribute.Normal), "", false) == 0;
+				if (flag)
+				{
+					Interaction.MsgBox("В текущей директории не найден файл шаблона " + "14-ГЛР_шаблон.xlsx", MsgBoxStyle.OkOnly, null);
+					return;
+				}
+				L_program.L_СозданиеПапки();
+				// Both a region code and a district code (or "*" for all districts) are required;
+				// either empty aborts before Excel is started.
+				bool flag2 = Operators.CompareString(mySub, "", false) == 0 | Operators.CompareString(myLesn, "", false) == 0;
+				if (flag2)
+				{
+					Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!", MsgBoxStyle.OkOnly, null);
+					return;
+				}
+				// Single quotes are doubled because both codes are pasted directly into SQL text;
+				// this runs after the empty check, so the check sees the raw values.
+				mySub = mySub.Replace("'", "''");
+				myLesn = myLesn.Replace("'", "''");
+				// Date part of the output folder name, with no zero padding, so a day in January
+				// gives something like 2024_1_5.
+				string text4 = Conversions.ToString(DateAndTime.Year(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Month(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Day(DateAndTime.Now));
+				object objectValue = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("Excel.Application", ""));
+				text = "SELECT Словарь_СубъектовРФ.НаименованиеСубъектаРФ FROM Словарь_СубъектовРФ  WHERE ((Словарь_СубъектовРФ.КодСубъектаРФ)='" + mySub + "');";
+				oleDbCommand = new OleDbCommand(text, oleDbConnection);
+				L_program.rdr = oleDbCommand.ExecuteReader();
+				// Only the first matching region name is kept; if none matches, value stays empty
+				// and the header cell at row 12 is written blank.
+				while (L_program.rdr.Read())
+				{
+					value = Conversions.ToString(L_program.rdr[0]);
+					break;
+				}
+				L_program.rdr.Close();
+				// "*" as the district code means every district in the region; any other value
+				// produces one workbook for that district only.
+				bool flag3 = Operators.CompareString(myLesn, "*", false) == 0;
+				if (flag3)
+				{
+					_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Show();
+					// The UNION merges district codes from both data tables, so a district with
+					// rows in only one table still gets a workbook. Duplicates across the two
+					// tables are removed by UNION itself.
+					text = "SELECT distinct Данные_14ГЛР.КодЛесничества FROM Данные_14ГЛР WHERE (((Данные_14ГЛР.КодСубъектаРФ)='" + mySub + "'))union SELECT distinct Данные_14ГЛР_Плюс.КодЛесничества FROM Данные_14ГЛР_Плюс WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='" + mySub + "'));";
+					oleDbCommand = new OleDbCommand(text, oleDbConnection);
+					L_program.rdr = oleDbCommand.ExecuteReader();
+					// One workbook is opened, filled, saved and closed per district code.
+					// L_program.rdr stays open across the whole loop, so the inner queries must
+					// use the separate reader variable and must not reassign L_program.rdr.
+					while (L_program.rdr.Read())
+					{
+						mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "Workbooks", new object[0], null, null, null), null, "Open", new object[]
+						{
+							text3
+						}, new string[]
+						{
+							"filename"
+						}, null, null));
+						text = string.Concat(new object[]
+						{
+							"SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР.КодЛесничества)='",
+							L_program.rdr[0],
+							"') AND ((Данные_14ГЛР.КодСубъектаРФ)='",
+							mySub,
+							"'));"
+						});
+						oleDbCommand = new OleDbCommand(text, oleDbConnection);
+						reader = oleDbCommand.ExecuteReader();
+						num2 = 0;
+						while (reader.Read())
+						{
+							num2++;
+						}
+						reader.Close();
+						text = string.Concat(new object[]
+						{
+							"SELECT Словарь_Лесничеств.НаименованиеЛесничества  FROM Словарь_Лесничеств   WHERE (((Словарь_Лесничеств.КодЛесничества)='",
+							L_program.rdr[0],
+							"') AND ((Словарь_Лесничеств.КодСубъектаРФ)='",
+							mySub,
+							"'));"
+						});
+						oleDbCommand = new OleDbCommand(text, oleDbConnection);
+						reader = oleDbCommand.ExecuteReader();
+						// The last row wins if the dictionary has several names for the same code;
+						// with none, value3 keeps the name from the previous district.
+						while (reader.Read())
+						{
+							value3 = Conversions.ToString(reader[0]);
+						}
+						reader.Close();
+						mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
+						{
+							"14-ГЛР"
+						}, null, null, null));
+						Interaction.CallByName(mdlПараметры.myWS, "select", CallType.Method, new object[0]);
+						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+						{
+							12,
+							3
+						}), "value", CallType.Set, new object[]
+						{
+							value
+						});
+						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+						{
+							15,
+							3
+						}), "value", CallType.Set, new object[]
+						{
+							value3
+						});
+						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+						{
+							10,
+							3
+						}), "value", CallType.Set, new object[]
+						{
+							_0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
+						});
+						// The first data sheet is filled only when at least one joined row exists
+						// for this district; otherwise it keeps the template's empty body.
+						bool flag4 = num2 != 0;
+						if (flag4)
+						{
+							text = "SELECT Сп_ОбъектЛС_14.Наименование, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал, Данные_14ГЛР.Выделы, Данные_14ГЛР.Площадь  FROM Сп_ОбъектЛС_14 INNER JOIN Данные_14ГЛР ON Сп_ОбъектЛС_14.КодОбъектаЛС = Данные_14ГЛР.КодОбъектаЛС  WHERE(((Данные_14ГЛР.КодСубъектаРФ) = '{0}') And ((Данные_14ГЛР.КодЛесничества) = '{1}'))  ORDER BY Сп_ОбъектЛС_14.КодСорт, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал;";
+							oleDbCommand = new OleDbCommand(string.Format(text, mySub, L_program.rdr[0]), oleDbConnection);
+							reader = oleDbCommand.ExecuteReader();
+							num3 = 0;
+							while (reader.Read())
+							{
+								num3++;
+							}
+							reader.Close();
+							// The same formatted query is run twice: once above just to count rows
+							// for the grid, then here to write them starting at row 21, column 1.
+							L_program.CFRXLOut(mdlПараметры.myWS, string.Format(text, mySub, L_program.rdr[0]), 21, 1);
+							Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+							{
+								8,
+								1
+							}), "select", CallType.Method, new object[0]);
+							// Grid spans rows 21 to 21 + num3 - 1 across six columns; for example
+							// 4 records give rows 21 to 24, columns 1 to 6.
+							L_program.Сетка(mdlПараметры.myWS, 21, 1, 21 + num3 - 1, 6);
+						}
+						mdlПараметры.myWS = null;
+						text = string.Concat(new object[]
+						{
+							"SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР_Плюс INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР_Плюс.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР_Плюс.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР_Плюс.КодЛесничества)='",
+							L_program.rdr[0],
+							"') AND ((Данные_14ГЛР_Плюс.КодСубъектаРФ)='",
+							mySub,
+							"'));"
+						});
+						oleDbCommand = new OleDbCommand(text, oleDbConnection);
+						reader = oleDbCommand.ExecuteReader();
+						// num2 is reset here because it still holds the count from the first
+						// sheet's check; value3 is overwritten with the district name again, so
+						// the file name uses the last name read.
+						num2 = 0;
+						while (reader.Read())
+						{
+							num2++;
+							value3 = Conversions.ToString(reader[0]);
+						}
+						reader.Close();
+						mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
+						{
+							"14-ГЛР. Часть 2"
+						}, null, null, null));
+						Interaction.CallByName(mdlПараметры.myWS, "select", CallType.Method, new object[0]);
+						bool flag5 = num2 != 0;
+						if (flag5)
+						{
+							text = "SELECT Данные_14ГЛР_Плюс.НаименованиеУчЛесничества, Данные_14ГЛР_Плюс.Урочище, Данные_14ГЛР_Плюс.Квартал, Данные_14ГЛР_Плюс.Выделы, Сп_Порода.Наименование, IIf([Аттестация]<>0,'да','нет') AS В1, IIf([Семеношение]<>0,'да','нет') AS В2, Данные_14ГЛР_Плюс.Количество FROM Сп_Порода INNER JOIN Данные_14ГЛР_Плюс ON Сп_Порода.КодПороды = Данные_14ГЛР_Плюс.КодПороды  WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='{0}') AND ((Данные_14ГЛР_Плюс.КодЛесничества)='{1}'));";
+							oleDbCommand = new OleDbCommand(string.Format(text, mySub, L_program.rdr[0]), oleDbConnection);
+							reader = oleDbCommand.ExecuteReader();
+							num3 = 0;
+							while (reader.Read())
+							{
+								num3++;
+							}
+							reader.Close();
+							// Rows are inserted only when more than one record exists; a single
+							// record fits the template row, and with zero records this branch is
+							// not reached because num2 was zero.
+							bool flag6 = num3 > 1;
+							if (flag6)
+							{
+								int num4 = num3 - 1;
+								for (int i = 0; i <= num4; i++)
+								{
+									// Each insert at row 6 pushes the template's data row down, so
+									// after the loop the sheet has num3 - 1 extra rows from row 6
+									// onward (Insert runs num3 - 1 + 1 times, one more than the
+									// rows added beyond the template row). CopyOrigin 1 copies
+									// formatting from the row below.
+									NewLateBinding.LateCall(Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+									{
+										6,
+										1
+									}), "EntireRow", CallType.Get, new object[0]), null, "Insert", new object[]
+									{
+										1
+									}, new string[]
+									{
+										"CopyOrigin"
+									}, null, null, true);
+								}
+							}
+							L_program.CFRXLOut(mdlПараметры.myWS, string.Format(text, mySub, L_program.rdr[0]), 6, 1);
+							Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+							{
+								8,
+								1
+							}), "select", CallType.Method, new object[0]);
+							// Grid spans rows 6 to 6 + num3 - 1 across eight columns, matching the
+							// eight selected fields; 3 records give rows 6 to 8.
+							L_program.Сетка(mdlПараметры.myWS, 6, 1, 6 + num3 - 1, 8);
+						}
+						mdlПараметры.myWS = null;
+						// The first sheet is selected before saving so the file opens on it.
+						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWB, "sheets", CallType.Get, new object[]
+						{
+							1
+						}), "select", CallType.Method, new object[0]);
+						text2 = string.Concat(new object[]
+						{
+							Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + text4 + "\\ФГИС_14_ГЛР_",
+							L_program.Кавычки(value3),
+							"_",
+							_0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text,
+							".xlsx"
+						});
+						// Paths longer than 255 characters are refused and the workbook is closed
+						// unsaved, so that district gets no output file.
+						bool flag7 = Strings.Len(text2) > 255;
+						if (flag7)
+						{
+							Interaction.MsgBox("Очень длинный путь установки программы!!! Отчёт не может быть сохранён!!!", MsgBoxStyle.OkOnly, null);
+						}
+						else
+						{
+							// An existing file with the same name is deleted first so SaveAs does
+							// not stop on an overwrite prompt.
+							bool flag8 = Operators.CompareString(FileSystem.Dir(text2, Microsoft.VisualBasic.FileAttribute.Normal), "", false) != 0;
+							if (flag8)
+							{
+								FileSystem.Kill(text2);
+							}
+							NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", new object[]
+							{
+								text2
+							}, new string[]
+							{
+								"Filename"
+							}, null, null, true);
+						}
+						// Closed with SaveChanges false so the template on disk is never modified.
+						Interaction.CallByName(mdlПараметры.myWB, "close", CallType.Method, new object[]
+						{
+							false
+						});
+						mdlПараметры.myWB = null;
+					}
+					L_program.rdr.Close();
+					_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+				}
+				else
+				{
+					mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "Workbooks", new object[0], null, null, null), null, "Open", new object[]
+					{
+						text3
+					}, new string[]
+					{
+						"filename"
+					}, null, null));
+					text = "SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР.КодЛесничества)='" + myLesn + "') AND ((Данные_14ГЛР.КодСубъектаРФ)='" + mySub + "'));";
+					oleDbCommand = new OleDbCommand(text, oleDbConnection);
+					reader = oleDbCommand.ExecuteReader();
+					num2 = 0;
+					while (reader.Read())
+					{
+						num2++;
+					}
+					reader.Close();
+					mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
+					{
+						"14-ГЛР"
+					}, null, null, null));
+					Interaction.CallByName(mdlПараметры.myWS, "select", CallType.Method, new object[0]);
+					text = "SELECT Словарь_Лесничеств.НаименованиеЛесничества  FROM Словарь_Лесничеств   WHERE (((Словарь_Лесничеств.КодЛесничества)='" + myLesn + "') AND ((Словарь_Лесничеств.КодСубъектаРФ)='" + mySub + "'));";
+					oleDbCommand = new OleDbCommand(text, oleDbConnection);
+					reader = oleDbCommand.ExecuteReader();
+					while (reader.Read())
+					{
+						value3 = Conversions.ToString(reader[0]);
+					}
+					reader.Close();
+					Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+					{
+						12,
+						3
+					}), "value", CallType.Set, new object[]
+					{
+						value
+					});
+					Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+					{
+						15,
+						3
+					}), "value", CallType.Set, new object[]
+					{
+						value3
+					});
+					Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+					{
+						10,
+						3
+					}), "value", CallType.Set, new object[]
+					{
+						_0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
+					});
+					bool flag9 = num2 != 0;
+					if (flag9)
+					{
+						text = "SELECT Сп_ОбъектЛС_14.Наименование, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал, Данные_14ГЛР.Выделы, Данные_14ГЛР.Площадь  FROM Сп_ОбъектЛС_14 INNER JOIN Данные_14ГЛР ON Сп_ОбъектЛС_14.КодОбъектаЛС = Данные_14ГЛР.КодОбъектаЛС  WHERE(((Данные_14ГЛР.КодСубъектаРФ) = '{0}') And ((Данные_14ГЛР.КодЛесничества) = '{1}'))  ORDER BY Сп_ОбъектЛС_14.КодСорт, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал;";
+						oleDbCommand = new OleDbCommand(string.Format(text, mySub, myLesn), oleDbConnection);
+						reader = oleDbCommand.ExecuteReader();
+						num3 = 0;
+						while (reader.Read())
+						{
+							num3++;
+						}
+						reader.Close();
+						L_program.CFRXLOut(mdlПараметры.myWS, string.Format(text, mySub, myLesn), 21, 1);
+						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+						{
+							8,
+							1
+						}), "select", CallType.Method, new object[0]);
+						L_program.Сетка(mdlПараметры.myWS, 21, 1, 21 + num3 - 1, 6);
+					}
+					mdlПараметры.myWS = null;
+					text = "SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР_Плюс INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР_Плюс.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР_Плюс.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР_Плюс.КодЛесничества)='" + myLesn + "') AND ((Данные_14ГЛР_Плюс.КодСубъектаРФ)='" + mySub + "'));";
+					oleDbCommand = new OleDbCommand(text, oleDbConnection);
+					reader = oleDbCommand.ExecuteReader();
+					num2 = 0;
+					while (reader.Read())
+					{
+						num2++;
+						value3 = Conversions.ToString(reader[0]);
+					}
+					reader.Close();
+					mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
+					{
+						"14-ГЛР. Часть 2"
+					}, null, null, null));
+					Interaction.CallByName(mdlПараметры.myWS, "select", CallType.Method, new object[0]);
+					bool flag10 = num2 != 0;
+					if (flag10)
+					{
+						text = "SELECT Данные_14ГЛР_Плюс.НаименованиеУчЛесничества, Данные_14ГЛР_Плюс.Урочище, Данные_14ГЛР_Плюс.Квартал, Данные_14ГЛР_Плюс.Выделы, Сп_Порода.Наименование, IIf([Аттестация]<>0,'да','нет') AS В1, IIf([Семеношение]<>0,'да','нет') AS В2, Данные_14ГЛР_Плюс.Количество FROM Сп_Порода INNER JOIN Данные_14ГЛР_Плюс ON Сп_Порода.КодПороды = Данные_14ГЛР_Плюс.КодПороды  WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='{0}') AND ((Данные_14ГЛР_Плюс.КодЛесничества)='{1}'));";
+						oleDbCommand = new OleDbCommand(string.Format(text, mySub, myLesn), oleDbConnection);
+						reader = oleDbCommand.ExecuteReader();
+						num3 = 0;
+						while (reader.Read())
+						{
+							num3++;
+						}
+						reader.Close();
+						bool flag11 = num3 > 1;
+						if (flag11)
+						{
+							int num4 = num3 - 1;
+							for (int j = 0; j <= num4; j++)
+							{
+								NewLateBinding.LateCall(Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+								{
+									6,
+									1
+								}), "EntireRow", CallType.Get, new object[0]), null, "Insert", new object[]
+								{
+									1
+								}, new string[]
+								{
+									"CopyOrigin"
+								}, null, null, true);
+							}
+						}
+						// Here the grid is drawn before the cell selection, the reverse of the
+						// all-districts branch; the order has no effect on the written data.
+						L_program.CFRXLOut(mdlПараметры.myWS, string.Format(text, mySub, myLesn), 6, 1);
+						L_program.Сетка(mdlПараметры.myWS, 6, 1, 6 + num3 - 1, 8);
+						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
+						{
+							8,
+							1
+						}), "select", CallType.Method, new object[0]);
+					}
+					mdlПараметры.myWS = null;
+					Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWB, "sheets", CallType.Get, new object[]
+					{
+						1
+					}), "select", CallType.Method, new object[0]);
+					text2 = string.Concat(new object[]
+					{
+						Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + text4 + "\\ФГИС_14_ГЛР_",
+						L_program.Кавычки(value3),
+						"_",
+						_0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text,
+						".xlsx"
+					});
+					bool flag12 = Strings.Len(text2) > 255;
+					if (flag12)
+					{
+						Interaction.MsgBox("Очень длинный путь установки программы!!! Отчёт не может быть сохранён!!!", MsgBoxStyle.OkOnly, null);
+					}
+					else
+					{
+						bool flag13 = Operators.CompareString(FileSystem.Dir(text2, Microsoft.VisualBasic.FileAttribute.Normal), "", false) != 0;
+						if (flag13)
+						{
+							FileSystem.Kill(text2);
+						}
+						NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", new object[]
+						{
+							text2
+						}, new string[]
+						{
+							"Filename"
+						}, null, null, true);
+					}
+					Interaction.CallByName(mdlПараметры.myWB, "close", CallType.Method, new object[]
+					{
+						false
+					});
+					mdlПараметры.myWB = null;
+					_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+				}
+				// Excel is quit and then any remaining Excel processes are killed, so a stray
+				// instance does not hold the template or output files.
+				NewLateBinding.LateCall(objectValue, null, "quit", new object[0], null, null, null, true);
+				objectValue = null;
+				L_program.KillEXCEL_V(true);
+				oleDbConnection.Close();
+			}
+			catch (Exception ex)
+			{
+				// On any failure the connection is closed, the progress form hidden and Excel
+				// killed; the workbook is not saved and the open reader is left for the kill and
+				// close to release.
+				ProjectData.SetProjectError(ex);
+				Exception ex2 = ex;
+				oleDbConnection.Close();
+				Interaction.MsgBox(ex2.Message, MsgBoxStyle.OkOnly, null);
+				_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+				L_program.KillEXCEL_V(true);
+				ProjectData.ClearProjectError();
+			}
+		}
+	}
+}
