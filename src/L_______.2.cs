@@ -11,7 +11,7 @@ namespace _0_ГЛР_DORRERA_24
     /// Builds the 17-ГЛР forest-road report workbooks from the Access data, one workbook per
     /// forestry, filled from the template and saved under a dated output folder.
     /// </summary>
-    internal static class L_Отчёты
+    internal static partial class L_Отчёты
     {
         //*******************************************************************
         // Процедура формирования отчета ФГИС_17_ГЛР

@@ -9,8 +9,7 @@ using System.Windows.Forms;
 
 namespace _0_ГЛР_DORRERA_24
 {
-	[StandardModule]
-	internal sealed class L_Отчёты
+	internal static partial class L_Отчёты
 	{
 		[MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
 		public static void L_Форма_8_ФГИС_лесн(string mySub, string myLesn)

@@ -9,7 +9,7 @@ using static Microsoft.VisualBasic.FileSystem;
 
 namespace _0_ГЛР_DORRERA_24
 {
-    internal static class L_Отчёты
+    internal static partial class L_Отчёты
     {
         /// <summary>
         /// NoInlining and NoOptimization keep this method as its own frame and turn off JIT

@@ -9,7 +9,7 @@ using Microsoft.VisualBasic.CompilerServices;
 namespace _0_ГЛР_DORRERA_24
 {
 	[StandardModule]
-	internal sealed class L_Отчёты
+	internal static partial class L_Отчёты
 	{
 		/// <summary>
 		/// Optimization and inlining are turned off for this method.
