@@ -118,7 +118,8 @@ namespace _0_ГЛР_DORRERA_24
 						oleDbCommand = new OleDbCommand(text, oleDbConnection);
 						reader = oleDbCommand.ExecuteReader();
 						// The last row wins if the dictionary has several names for the same code;
-						// with none, value3 keeps the name from the previous district.
+						// with none, value3 is empty rather than the previous district's name.
+						value3 = "";
 						while (reader.Read())
 						{
 							value3 = Conversions.ToString(reader[0]);
@@ -223,13 +224,12 @@ namespace _0_ГЛР_DORRERA_24
 							bool flag6 = num3 > 1;
 							if (flag6)
 							{
-								int num4 = num3 - 1;
+								int num4 = num3 - 2;
 								for (int i = 0; i <= num4; i++)
 								{
-									// Each insert at row 6 pushes the template's data row down, so
-									// after the loop the sheet has num3 - 1 extra rows from row 6
-									// onward (Insert runs num3 - 1 + 1 times, one more than the
-									// rows added beyond the template row). CopyOrigin 1 copies
+									// Each insert at row 6 pushes the template's data row down;
+									// Insert runs num3 - 1 times, so with the template row there
+									// are num3 rows for the records. CopyOrigin 1 copies
 									// formatting from the row below.
 									NewLateBinding.LateCall(Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 									{
@@ -408,7 +408,7 @@ namespace _0_ГЛР_DORRERA_24
 						bool flag11 = num3 > 1;
 						if (flag11)
 						{
-							int num4 = num3 - 1;
+							int num4 = num3 - 2;
 							for (int j = 0; j <= num4; j++)
 							{
 								NewLateBinding.LateCall(Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
