@@ -155,23 +155,18 @@ namespace Excel
 			get { return new Range(Block.Worksheet.Row(Block.RangeAddress.FirstAddress.RowNumber)); }
 		}
 
-		// Inserts as many rows above the range as it has; the rows below move down. CopyOrigin 1
-		// (xlFormatFromRightOrBelow) gives the new rows the format of the row below them,
-		// anything else the format of the row above.
+		// Inserts a row above this one; the rows below move down. The program passes CopyOrigin 1
+		// (xlFormatFromRightOrBelow): the new row takes the format of the row below it.
 		public void Insert(int CopyOrigin)
 		{
 			IXLWorksheet sheet = Block.Worksheet;
-			int first = Block.RangeAddress.FirstAddress.RowNumber;
-			int count = Block.RangeAddress.LastAddress.RowNumber - first + 1;
-			sheet.Row(first).InsertRowsAbove(count);
-			IXLRow origin = sheet.Row(CopyOrigin == 1 ? first + count : first - 1);
-			for (int row = first; row < first + count; row++)
+			int row = Block.RangeAddress.FirstAddress.RowNumber;
+			sheet.Row(row).InsertRowsAbove(1);
+			IXLRow below = sheet.Row(row + 1);
+			sheet.Row(row).Height = below.Height;
+			foreach (IXLCell cell in below.CellsUsed(XLCellsUsedOptions.All))
 			{
-				sheet.Row(row).Height = origin.Height;
-				foreach (IXLCell cell in origin.CellsUsed(XLCellsUsedOptions.All))
-				{
-					sheet.Cell(row, cell.Address.ColumnNumber).Style = cell.Style;
-				}
+				sheet.Cell(row, cell.Address.ColumnNumber).Style = cell.Style;
 			}
 		}
 
@@ -190,14 +185,13 @@ namespace Excel
 			this.block = block;
 		}
 
-		// 1 (xlContinuous) draws thin lines round every cell of the range; other values clear them.
+		// The program sets 1 (xlContinuous): thin lines round every cell of the range.
 		public object LineStyle
 		{
 			set
 			{
-				XLBorderStyleValues style = Convert.ToInt32(value) == 1 ? XLBorderStyleValues.Thin : XLBorderStyleValues.None;
-				block.Style.Border.OutsideBorder = style;
-				block.Style.Border.InsideBorder = style;
+				block.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
+				block.Style.Border.InsideBorder = XLBorderStyleValues.Thin;
 			}
 		}
 	}

@@ -28,10 +28,7 @@ namespace System.Data.OleDb
 
 		public void Close()
 		{
-			if (Sqlite != null)
-			{
-				Sqlite.Close();
-			}
+			Sqlite.Close();
 		}
 	}
 
