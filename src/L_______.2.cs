@@ -46,6 +46,7 @@ namespace _0_ГЛР_DORRERA_24
                 if (FileSystem.Dir(myPathToShablon, FileAttribute.Normal) == "")
                 {
                     Interaction.MsgBox("В текущей директории не найден файл шаблона " + myShablon, MsgBoxStyle.OkOnly);
+                    conn.Close();
                     return;
                 }
 
@@ -57,6 +58,7 @@ namespace _0_ГЛР_DORRERA_24
                 if (string.IsNullOrEmpty(mySub) | string.IsNullOrEmpty(myLesn))
                 {
                     Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!", MsgBoxStyle.OkOnly);
+                    conn.Close();
                     return;
                 }
 

@@ -31,12 +31,14 @@ namespace _0_ГЛР_DORRERA_24
 				if (Operators.CompareString(FileSystem.Dir(templatePath, FileAttribute.Normal), "", false) == 0)
 				{
 					Interaction.MsgBox("В текущей директории не найден файл шаблона " + "08-ГЛР_шаблон.xlsx");
+					oleDbConnection.Close();
 					return;
 				}
 				L_program.L_СозданиеПапки();
 				if (Operators.CompareString(mySub, "", false) == 0 | Operators.CompareString(myLesn, "", false) == 0)
 				{
 					Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!");
+					oleDbConnection.Close();
 					return;
 				}
 				// Single quotes are doubled because the subject code, unlike in the other queries,

@@ -46,6 +46,7 @@ namespace _0_ГЛР_DORRERA_24
                 if ((Dir(myFile, FileAttribute.Normal) ?? "") == "")
                 {
                     Interaction.MsgBox("В текущей директории не найден файл шаблона " + F_tmp);
+                    cn.Close();
                     return;
                 }
 
@@ -58,6 +59,7 @@ namespace _0_ГЛР_DORRERA_24
                 if ((mySub ?? "") == "" | (myLesn ?? "") == "")
                 {
                     Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!");
+                    cn.Close();
                     return;
                 }
 

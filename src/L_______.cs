@@ -37,6 +37,7 @@ namespace _0_ГЛР_DORRERA_24
 				if (flag)
 				{
 					Interaction.MsgBox("В текущей директории не найден файл шаблона " + "14-ГЛР_шаблон.xlsx", MsgBoxStyle.OkOnly, null);
+					oleDbConnection.Close();
 					return;
 				}
 				L_program.L_СозданиеПапки();
@@ -46,6 +47,7 @@ namespace _0_ГЛР_DORRERA_24
 				if (flag2)
 				{
 					Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!", MsgBoxStyle.OkOnly, null);
+					oleDbConnection.Close();
 					return;
 				}
 				// Single quotes are doubled because both codes are pasted directly into SQL text;
