@@ -277,6 +277,7 @@ namespace _0_ГЛР_DORRERA_24
                     strSQL = "SELECT ПериодОтчета.ДатаОтчета FROM ПериодОтчета;";
                     cmd = new OleDbCommand(strSQL, conn);
                     L_program.rdr = cmd.ExecuteReader();
+                    L_program.rdr.Close();
 
                     // Селектим
                     mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(ExcelApp, null, "ActiveWorkbook", new object[] { }, null, null, null), null, "Sheets", new object[] { "17-ГЛР" }, null, null, null));

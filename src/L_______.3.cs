@@ -304,11 +304,12 @@ namespace _0_ГЛР_DORRERA_24
 					My.MyProject.Forms.L_Выполнение_ПБ.Show();
 					L_program.rdr.Close();
 					My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text = "Заполняется отчёт по лесничеству " + "\r\n" + forestryName;
-					// This reader over the report period table is opened but never read; the next
-					// rdr assignment made elsewhere replaces it.
+					// This reader over the report period table is opened but never read; it is
+					// closed at once.
 					cmdText = "SELECT ПериодОтчета.ДатаОтчета FROM ПериодОтчета;";
 					oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);
 					L_program.rdr = oleDbCommand.ExecuteReader();
+					L_program.rdr.Close();
 					mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(excelApp, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
 					{
 						"8-ГЛР"

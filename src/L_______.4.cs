@@ -462,6 +462,7 @@ namespace _0_ГЛР_DORRERA_24
                     strSQL = "SELECT ПериодОтчета.ДатаОтчета FROM ПериодОтчета;";
                     cmdCount = new OleDbCommand(strSQL, cn);
                     L_program.rdr = cmdCount.ExecuteReader();
+                    L_program.rdr.Close();
 
                     strSQL =
                         "SELECT  Данные_4ГЛР.РеквизитМатНомер, " +
