@@ -367,6 +367,11 @@ namespace _0_ГЛР_DORRERA_24
 
                 Interaction.MsgBox(ex.Message, MsgBoxStyle.OkOnly);
 
+                // Закрываем форму прогресс бара и освобождаем книгу и лист
+                _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+                mdlПараметры.myWS = null;
+                mdlПараметры.myWB = null;
+
                 // Выполняем убийство всех Excel приложений
                 L_program.KillEXCEL_V(true);
 

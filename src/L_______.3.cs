@@ -439,11 +439,13 @@ namespace _0_ГЛР_DORRERA_24
 			{
 				ProjectData.SetProjectError(ex);
 				Exception ex2 = ex;
-				// On any error the connection is closed, the message is shown and Excel processes
-				// are ended, but the progress form stays open and the workbook globals are not
-				// cleared.
+				// On any error the connection is closed, the message is shown, the progress form
+				// is closed, the workbook globals are cleared and Excel processes are ended.
 				oleDbConnection.Close();
 				Interaction.MsgBox(ex2.Message);
+				My.MyProject.Forms.L_Выполнение_ПБ.Close();
+				mdlПараметры.myWS = null;
+				mdlПараметры.myWB = null;
 				L_program.KillEXCEL_V(true);
 				ProjectData.ClearProjectError();
 			}

@@ -536,6 +536,9 @@ namespace _0_ГЛР_DORRERA_24
                 // does not call quit on XL; only L_program.KillEXCEL_V runs.
                 cn.Close();
                 Interaction.MsgBox(exc.Message);
+                _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+                mdlПараметры.myWS = null;
+                mdlПараметры.myWB = null;
                 L_program.KillEXCEL_V(true);
                 ProjectData.ClearProjectError();
             }

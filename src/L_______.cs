@@ -485,14 +485,16 @@ namespace _0_ГЛР_DORRERA_24
 			}
 			catch (Exception ex)
 			{
-				// On any failure the connection is closed, the progress form hidden and Excel
-				// killed; the workbook is not saved and the open reader is left for the kill and
-				// close to release.
+				// On any failure the connection is closed, the progress form hidden, the workbook
+				// globals cleared and Excel killed; the workbook is not saved and the open reader is
+				// left for the kill and close to release.
 				ProjectData.SetProjectError(ex);
 				Exception ex2 = ex;
 				oleDbConnection.Close();
 				Interaction.MsgBox(ex2.Message, MsgBoxStyle.OkOnly, null);
 				_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+				mdlПараметры.myWS = null;
+				mdlПараметры.myWB = null;
 				L_program.KillEXCEL_V(true);
 				ProjectData.ClearProjectError();
 			}
