@@ -2,7 +2,6 @@ using System;
 using System.Data.OleDb;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Windows.Forms;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 
@@ -33,7 +32,7 @@ namespace _0_ГЛР_DORRERA_24
 				string text3 = Directory.GetCurrentDirectory() + "\\Шаблоны\\" + "14-ГЛР_шаблон.xlsx";
 				// Dir returns an empty string when the template is missing, in which case the
 				// method returns before any Excel instance is created.
-				bool flag = Operators.CompareString(FileSystem.Dir(text3, Microsoft.VisualBasic.FileAttribute.Normal), "", false) == 0;
+				bool flag = Operators.CompareString(FileSystem.Dir(text3, FileAttribute.Normal), "", false) == 0;
 				if (flag)
 				{
 					Interaction.MsgBox("В текущей директории не найден файл шаблона " + "14-ГЛР_шаблон.xlsx", MsgBoxStyle.OkOnly, null);
@@ -74,7 +73,7 @@ namespace _0_ГЛР_DORRERA_24
 				bool flag3 = Operators.CompareString(myLesn, "*", false) == 0;
 				if (flag3)
 				{
-					_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Show();
+					My.MyProject.Forms.L_Выполнение_ПБ.Show();
 					// The UNION merges district codes from both data tables, so a district with
 					// rows in only one table still gets a workbook. Duplicates across the two
 					// tables are removed by UNION itself.
@@ -154,7 +153,7 @@ namespace _0_ГЛР_DORRERA_24
 							3
 						}), "value", CallType.Set, new object[]
 						{
-							_0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
+							My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
 						});
 						// The first data sheet is filled only when at least one joined row exists
 						// for this district; otherwise it keeps the template's empty body.
@@ -267,7 +266,7 @@ namespace _0_ГЛР_DORRERA_24
 							Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + text4 + "\\ФГИС_14_ГЛР_",
 							L_program.Кавычки(value3),
 							"_",
-							_0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text,
+							My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text,
 							".xlsx"
 						});
 						// Paths longer than 255 characters are refused and the workbook is closed
@@ -281,7 +280,7 @@ namespace _0_ГЛР_DORRERA_24
 						{
 							// An existing file with the same name is deleted first so SaveAs does
 							// not stop on an overwrite prompt.
-							bool flag8 = Operators.CompareString(FileSystem.Dir(text2, Microsoft.VisualBasic.FileAttribute.Normal), "", false) != 0;
+							bool flag8 = Operators.CompareString(FileSystem.Dir(text2, FileAttribute.Normal), "", false) != 0;
 							if (flag8)
 							{
 								FileSystem.Kill(text2);
@@ -302,7 +301,7 @@ namespace _0_ГЛР_DORRERA_24
 						mdlПараметры.myWB = null;
 					}
 					L_program.rdr.Close();
-					_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+					My.MyProject.Forms.L_Выполнение_ПБ.Close();
 				}
 				else
 				{
@@ -357,7 +356,7 @@ namespace _0_ГЛР_DORRERA_24
 						3
 					}), "value", CallType.Set, new object[]
 					{
-						_0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
+						My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
 					});
 					bool flag9 = num2 != 0;
 					if (flag9)
@@ -446,7 +445,7 @@ namespace _0_ГЛР_DORRERA_24
 						Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + text4 + "\\ФГИС_14_ГЛР_",
 						L_program.Кавычки(value3),
 						"_",
-						_0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text,
+						My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text,
 						".xlsx"
 					});
 					bool flag12 = Strings.Len(text2) > 255;
@@ -456,7 +455,7 @@ namespace _0_ГЛР_DORRERA_24
 					}
 					else
 					{
-						bool flag13 = Operators.CompareString(FileSystem.Dir(text2, Microsoft.VisualBasic.FileAttribute.Normal), "", false) != 0;
+						bool flag13 = Operators.CompareString(FileSystem.Dir(text2, FileAttribute.Normal), "", false) != 0;
 						if (flag13)
 						{
 							FileSystem.Kill(text2);
@@ -474,7 +473,7 @@ namespace _0_ГЛР_DORRERA_24
 						false
 					});
 					mdlПараметры.myWB = null;
-					_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+					My.MyProject.Forms.L_Выполнение_ПБ.Close();
 				}
 				// Excel is quit and then any remaining Excel processes are killed, so a stray
 				// instance does not hold the template or output files.
@@ -492,7 +491,7 @@ namespace _0_ГЛР_DORRERA_24
 				Exception ex2 = ex;
 				oleDbConnection.Close();
 				Interaction.MsgBox(ex2.Message, MsgBoxStyle.OkOnly, null);
-				_0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+				My.MyProject.Forms.L_Выполнение_ПБ.Close();
 				mdlПараметры.myWS = null;
 				mdlПараметры.myWB = null;
 				L_program.KillEXCEL_V(true);

@@ -140,7 +140,7 @@ namespace _0_ГЛР_DORRERA_24
                         // Наименование лесничества
                         NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 13, 4 }, null, null, null), null, "value", new object[] { L_program.rdr[1] }, null, null, false, true);
                         // Выводим отчетный период
-                        NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 8, 4 }, null, null, null), null, "value", new object[] { _0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text }, null, null, false, true);
+                        NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 8, 4 }, null, null, null), null, "value", new object[] { My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text }, null, null, false, true);
 
                         // Наименование текущего лесничества
                         myLesn = Conversions.ToString(L_program.rdr[0]);
@@ -188,12 +188,12 @@ namespace _0_ГЛР_DORRERA_24
                         while (j <= 26);
 
                         // Формируем строку с именем для папки и файла
-                        myDate = Conversions.ToString(Microsoft.VisualBasic.DateAndTime.Year(Microsoft.VisualBasic.DateAndTime.Now)) + "_" + Conversions.ToString(Microsoft.VisualBasic.DateAndTime.Month(Microsoft.VisualBasic.DateAndTime.Now)) + "_" + Conversions.ToString(Microsoft.VisualBasic.DateAndTime.Day(Microsoft.VisualBasic.DateAndTime.Now));
+                        myDate = Conversions.ToString(DateAndTime.Year(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Month(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Day(DateAndTime.Now));
                         // The date part is year_month_day without zero padding, so month 3 gives
                         // "3", not "03". The forestry name is cut to 30 characters before Кавычки
                         // processes it, which keeps the file name bounded.
                         myPath = Directory.GetCurrentDirectory() + @"\Выходные_документы\" + myDate +
-                                 @"\ФГИС_17_ГЛР_" + L_program.Кавычки(Strings.Left(Conversions.ToString(L_program.rdr[1]), 30)).ToString() + "_" + _0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx";
+                                 @"\ФГИС_17_ГЛР_" + L_program.Кавычки(Strings.Left(Conversions.ToString(L_program.rdr[1]), 30)).ToString() + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx";
                         // Проверка на длину пути
                         if (Strings.Len(myPath) > 255)
                         {
@@ -225,7 +225,7 @@ namespace _0_ГЛР_DORRERA_24
                     }
 
                     // Закрываем форму прогресс бара
-                    _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+                    My.MyProject.Forms.L_Выполнение_ПБ.Close();
 
                 }
                 else
@@ -267,11 +267,11 @@ namespace _0_ГЛР_DORRERA_24
                     // Наименование лесничества
                     NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 13, 4 }, null, null, null), null, "value", new object[] { myNameLesn }, null, null, false, true);
                     // Выводим отчетный период
-                    NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 8, 4 }, null, null, null), null, "value", new object[] { _0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text }, null, null, false, true);
+                    NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 8, 4 }, null, null, null), null, "value", new object[] { My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text }, null, null, false, true);
 
                     // The line break puts the forestry name on its own line under the caption of
                     // the progress form.
-                    _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text = "Заполняется отчёт по " + "\r\n" + myNameLesn;
+                    My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text = "Заполняется отчёт по " + "\r\n" + myNameLesn;
 
                     // Число, месяц и год отчёта
                     strSQL = "SELECT ПериодОтчета.ДатаОтчета FROM ПериодОтчета;";
@@ -320,11 +320,11 @@ namespace _0_ГЛР_DORRERA_24
                     while (j <= 26);
 
                     // Формируем строку с именем для папки и файла
-                    myDate = Conversions.ToString(Microsoft.VisualBasic.DateAndTime.Year(Microsoft.VisualBasic.DateAndTime.Now)) + "_" + Conversions.ToString(Microsoft.VisualBasic.DateAndTime.Month(Microsoft.VisualBasic.DateAndTime.Now)) + "_" + Conversions.ToString(Microsoft.VisualBasic.DateAndTime.Day(Microsoft.VisualBasic.DateAndTime.Now));
+                    myDate = Conversions.ToString(DateAndTime.Year(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Month(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Day(DateAndTime.Now));
                     // This branch has no 255-character check, so a long path reaches SaveAs
                     // directly, and any error there is handled by the catch block.
                     myPath = Directory.GetCurrentDirectory() + @"\Выходные_документы\" + myDate +
-                             @"\ФГИС_17_ГЛР_" + L_program.Кавычки(Strings.Left(myNameLesn, 30)).ToString() + "_" + _0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx";
+                             @"\ФГИС_17_ГЛР_" + L_program.Кавычки(Strings.Left(myNameLesn, 30)).ToString() + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx";
 
                     // Удаляем файл если такой есть
                     if (FileSystem.Dir(myPath, FileAttribute.Normal) != "")
@@ -341,7 +341,7 @@ namespace _0_ГЛР_DORRERA_24
                     mdlПараметры.myWB = null;
 
                     // Закрываем форму прогресс бара
-                    _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+                    My.MyProject.Forms.L_Выполнение_ПБ.Close();
 
                 }
 
@@ -368,7 +368,7 @@ namespace _0_ГЛР_DORRERA_24
                 Interaction.MsgBox(ex.Message, MsgBoxStyle.OkOnly);
 
                 // Закрываем форму прогресс бара и освобождаем книгу и лист
-                _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+                My.MyProject.Forms.L_Выполнение_ПБ.Close();
                 mdlПараметры.myWS = null;
                 mdlПараметры.myWB = null;
 

@@ -94,7 +94,7 @@ namespace _0_ГЛР_DORRERA_24
 
                     L_program.rdr.Close();
 
-                    _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Show();
+                    My.MyProject.Forms.L_Выполнение_ПБ.Show();
 
                     strSQL = "SELECT distinct Данные_4ГЛР.КодЛесничества, Словарь_Лесничеств.НаименованиеЛесничества " +
                         @" FROM Данные_4ГЛР INNER JOIN Словарь_Лесничеств ON (Данные_4ГЛР.КодЛесничества = Словарь_Лесничеств.КодЛесничества) " +
@@ -137,7 +137,7 @@ namespace _0_ГЛР_DORRERA_24
                         if (openCopyBack[0]) myFile = (string)Conversions.ChangeType(RuntimeHelpers.GetObjectValue(openArgs[0]), typeof(string));
 
                         mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(WB);
-                        _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text =
+                        My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text =
                             Conversions.ToString(Operators.ConcatenateObject(
                                 "Заполняется отчёт по лесничеству \r\n", L_program.rdr[1]));
 
@@ -175,7 +175,7 @@ namespace _0_ГЛР_DORRERA_24
                                 5
                             }, null, null, null), null, "value", new object[]
                             {
-                                _0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
+                                My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
                             }, null, null, false, true);
 
                         strSQL = Conversions.ToString(Operators.ConcatenateObject(
@@ -279,9 +279,9 @@ namespace _0_ГЛР_DORRERA_24
                             Operators.ConcatenateObject(
                                 Operators.ConcatenateObject(
                                     Operators.ConcatenateObject(
-                                        System.IO.Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + CВремени + "\\ФГИС_04_ГЛР_",
+                                        Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + CВремени + "\\ФГИС_04_ГЛР_",
                                         L_program.Кавычки(Conversions.ToString(L_program.rdr[1]))),
-                                    "_"), _0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text), ".xlsx");
+                                    "_"), My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text), ".xlsx");
                         // When the path exceeds 255 characters the report is not saved, but the
                         // workbook is still closed and the loop moves on to the next district.
                         if (Strings.Len(RuntimeHelpers.GetObjectValue(myR)) > 255)
@@ -323,7 +323,7 @@ namespace _0_ГЛР_DORRERA_24
                         mdlПараметры.myWB = null;
                     }
 
-                    _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+                    My.MyProject.Forms.L_Выполнение_ПБ.Close();
                 }
                 else
                 {
@@ -376,7 +376,7 @@ namespace _0_ГЛР_DORRERA_24
                         break;
                     }
 
-                    _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Show();
+                    My.MyProject.Forms.L_Выполнение_ПБ.Show();
                     L_program.rdr.Close();
 
                     // The header cells are row 10 column 5 for the subject, row 12 column 5 for
@@ -406,7 +406,7 @@ namespace _0_ГЛР_DORRERA_24
                             5
                         }, null, null, null), null, "value", new object[]
                         {
-                            _0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
+                            My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
                         }, null, null, false, true);
 
                     strSQL =
@@ -456,7 +456,7 @@ namespace _0_ГЛР_DORRERA_24
                             "Лесничество " + strЛесничеств
                         }, null, null, false, true);
 
-                    _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text =
+                    My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text =
                         "Заполняется отчёт по лесничеству \r\n" + strЛесничеств;
 
                     strSQL = "SELECT ПериодОтчета.ДатаОтчета FROM ПериодОтчета;";
@@ -491,9 +491,9 @@ namespace _0_ГЛР_DORRERA_24
                         Operators.ConcatenateObject(
                             Operators.ConcatenateObject(
                                 Operators.ConcatenateObject(
-                                    System.IO.Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + CВремени + "\\ФГИС_04_ГЛР_",
+                                    Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + CВремени + "\\ФГИС_04_ГЛР_",
                                     L_program.Кавычки(strЛесничеств)),
-                                "_"), _0_ГЛР_DORRERA_24.My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text), ".xlsx");
+                                "_"), My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text), ".xlsx");
                     // Any existing report with the same name is removed before SaveAs.
                     if ((Dir(Conversions.ToString(myR), FileAttribute.Normal) ?? "") != "")
                         Kill(Conversions.ToString(myR));
@@ -516,7 +516,7 @@ namespace _0_ГЛР_DORRERA_24
                     NewLateBinding.LateCall(mdlПараметры.myWB, null, "close", new object[0], null, null, null, true);
                     mdlПараметры.myWS = null;
                     mdlПараметры.myWB = null;
-                    _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+                    My.MyProject.Forms.L_Выполнение_ПБ.Close();
                 }
 
                 // Excel is quit only after every workbook has been closed. L_program.KillEXCEL_V
@@ -536,7 +536,7 @@ namespace _0_ГЛР_DORRERA_24
                 // does not call quit on XL; only L_program.KillEXCEL_V runs.
                 cn.Close();
                 Interaction.MsgBox(exc.Message);
-                _0_ГЛР_DORRERA_24.My.MyProject.Forms.L_Выполнение_ПБ.Close();
+                My.MyProject.Forms.L_Выполнение_ПБ.Close();
                 mdlПараметры.myWS = null;
                 mdlПараметры.myWB = null;
                 L_program.KillEXCEL_V(true);

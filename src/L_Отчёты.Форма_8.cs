@@ -1,11 +1,9 @@
-using _0_ГЛР_DORRERA_24.My;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Data.OleDb;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Windows.Forms;
 
 namespace _0_ГЛР_DORRERA_24
 {
