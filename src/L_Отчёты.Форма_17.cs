@@ -174,9 +174,9 @@ namespace _0_ГЛР_DORRERA_24
                                 // Cells equal to zero are cleared so that the report shows empty
                                 // cells instead of 0; a cell that is already empty also compares
                                 // equal to 0 and is simply written empty again.
-                                if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet((NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { j, k }, null, null, null)), null, "value", new object[] { }, null, null, null), 0, false))
+                                if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { j, k }, null, null, null), null, "value", new object[] { }, null, null, null), 0, false))
                                 {
-                                    NewLateBinding.LateSetComplex((NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { j, k }, null, null, null)), null, "value", new object[] { "" }, null, null, false, true);
+                                    NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { j, k }, null, null, null), null, "value", new object[] { "" }, null, null, false, true);
                                 }
                                 // The checked cast keeps the short counter from wrapping silently;
                                 // it never comes near the limit because the loop stops at 8.
@@ -193,7 +193,7 @@ namespace _0_ГЛР_DORRERA_24
                         // "3", not "03". The forestry name is cut to 30 characters before Кавычки
                         // processes it, which keeps the file name bounded.
                         myPath = Directory.GetCurrentDirectory() + @"\Выходные_документы\" + myDate +
-                                 @"\ФГИС_17_ГЛР_" + L_program.Кавычки(Strings.Left(Conversions.ToString(L_program.rdr[1]), 30)).ToString() + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx";
+                                 @"\ФГИС_17_ГЛР_" + L_program.Кавычки(Strings.Left(Conversions.ToString(L_program.rdr[1]), 30)) + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx";
                         // Проверка на длину пути
                         if (Strings.Len(myPath) > 255)
                         {
@@ -209,7 +209,7 @@ namespace _0_ГЛР_DORRERA_24
                                 FileSystem.Kill(myPath);
 
                             // Производим сохранение файла под измененным именем
-                            NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", (object[])new object[] { myPath }, (string[])(new[] { "Filename" }), null, (bool[])(new[] { true }), true);
+                            NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", new object[] { myPath }, new[] { "Filename" }, null, new[] { true }, true);
 
 
                         }
@@ -308,9 +308,9 @@ namespace _0_ГЛР_DORRERA_24
                         k = 2;
                         do
                         {
-                            if (Operators.ConditionalCompareObjectEqual((NewLateBinding.LateGet((NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { j, k }, null, null, null)), null, "value", new object[] { }, null, null, null)), 0, false))
+                            if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { j, k }, null, null, null), null, "value", new object[] { }, null, null, null), 0, false))
                             {
-                                NewLateBinding.LateSetComplex((NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { j, k }, null, null, null)), null, "value", new object[] { "" }, null, null, false, true);
+                                NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { j, k }, null, null, null), null, "value", new object[] { "" }, null, null, false, true);
                             }
                             k = (short)checked(k + 1);
                         }
@@ -324,14 +324,14 @@ namespace _0_ГЛР_DORRERA_24
                     // This branch has no 255-character check, so a long path reaches SaveAs
                     // directly, and any error there is handled by the catch block.
                     myPath = Directory.GetCurrentDirectory() + @"\Выходные_документы\" + myDate +
-                             @"\ФГИС_17_ГЛР_" + L_program.Кавычки(Strings.Left(myNameLesn, 30)).ToString() + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx";
+                             @"\ФГИС_17_ГЛР_" + L_program.Кавычки(Strings.Left(myNameLesn, 30)) + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx";
 
                     // Удаляем файл если такой есть
                     if (FileSystem.Dir(myPath, FileAttribute.Normal) != "")
                         FileSystem.Kill(myPath);
 
                     // Производим сохранение файла под измененным именем
-                    NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", (object[])new object[] { myPath }, (string[])(new [] { "Filename" }), null, (bool[])(new [] { true }), true);
+                    NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", new object[] { myPath }, new[] { "Filename" }, null, new[] { true }, true);
 
                     // Закрываем созданный файл
                     NewLateBinding.LateCall(mdlПараметры.myWB, null, "close", new object[] { }, null, null, null, true);
