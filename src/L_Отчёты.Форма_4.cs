@@ -25,27 +25,23 @@ namespace _0_ГЛР_DORRERA_24
             {
                 string strSQL = "";
 
-                int lRowStart = 14;
-                int lCollStart = 1;
-
                 string myFile;
                 OleDbCommand cmd = new OleDbCommand();
-                OleDbCommand cmdCount = new OleDbCommand();
                 OleDbDataReader rdrCount;
                 int count = 0;
                 string strSubRF = "";
                 string strЛесничеств = "";
 
-                string mySaveFile = Directory.GetCurrentDirectory();
-                var F_tmp = "04-ГЛР_шаблон.xlsx";
-                myFile = mySaveFile + "\\Шаблоны\\" + F_tmp;
+                string myDir = Directory.GetCurrentDirectory();
+                var myShablon = "04-ГЛР_шаблон.xlsx";
+                myFile = myDir + "\\Шаблоны\\" + myShablon;
 
                 // The template must be in the Шаблоны folder under the current working directory,
                 // not the executable's folder. If it is missing, the method returns before Excel
                 // is started.
                 if ((Dir(myFile, FileAttribute.Normal) ?? "") == "")
                 {
-                    Interaction.MsgBox("В текущей директории не найден файл шаблона " + F_tmp);
+                    Interaction.MsgBox("В текущей директории не найден файл шаблона " + myShablon);
                     cn.Close();
                     return;
                 }
@@ -81,8 +77,8 @@ namespace _0_ГЛР_DORRERA_24
                     strSQL = "SELECT Словарь_СубъектовРФ.НаименованиеСубъектаРФ FROM Словарь_СубъектовРФ " +
                         @" WHERE ((Словарь_СубъектовРФ.КодСубъектаРФ)='" + mySub + "');";
 
-                    cmdCount = new OleDbCommand(strSQL, cn);
-                    L_program.rdr = cmdCount.ExecuteReader();
+                    cmd = new OleDbCommand(strSQL, cn);
+                    L_program.rdr = cmd.ExecuteReader();
 
                     // Only the first row is used. If the subject code is not found, strSubRF stays
                     // empty and cell (10,5) is written blank.
@@ -104,13 +100,13 @@ namespace _0_ГЛР_DORRERA_24
                     int КолЛесничеств = 0;
                     // This pass only counts districts. The same query is run again below for the
                     // real loop, because an OleDbDataReader can be read forward only once.
-                    cmdCount = new OleDbCommand(strSQL, cn);
-                    L_program.rdr = cmdCount.ExecuteReader();
+                    cmd = new OleDbCommand(strSQL, cn);
+                    L_program.rdr = cmd.ExecuteReader();
                     while (L_program.rdr.Read()) КолЛесничеств = checked(КолЛесничеств + 1);
                     L_program.rdr.Close();
 
-                    cmdCount = new OleDbCommand(strSQL, cn);
-                    L_program.rdr = cmdCount.ExecuteReader();
+                    cmd = new OleDbCommand(strSQL, cn);
+                    L_program.rdr = cmd.ExecuteReader();
 
                     // Each district gets a fresh copy of the template opened from myFile. That way
                     // rows inserted for one district never carry over into the next report.
@@ -192,8 +188,8 @@ namespace _0_ГЛР_DORRERA_24
                         // count is reset for each district, so the row insertion depends only on
                         // that district's records.
                         count = 0;
-                        cmdCount = new OleDbCommand(strSQL, cn);
-                        rdrCount = cmdCount.ExecuteReader();
+                        cmd = new OleDbCommand(strSQL, cn);
+                        rdrCount = cmd.ExecuteReader();
                         while (rdrCount.Read()) count = checked(count + 1);
                         rdrCount.Close();
 
@@ -202,16 +198,15 @@ namespace _0_ГЛР_DORRERA_24
                         {
                             // checked makes an overflow throw into the catch block instead of
                             // wrapping. At count 5 the bound is -1, so the loop body does not run.
-                            int loopTo = checked(count - 6);
-                            for (int z = 0; z <= loopTo; z = checked(z + 1))
+                            for (int z = 0; z <= checked(count - 6); z = checked(z + 1))
                             {
-                                object WSI = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(
+                                object myRow = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(
                                     NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[]
                                     {
                                             19,
                                             1
                                     }, null, null, null), null, "EntireRow", new object[0], null, null, null));
-                                NewLateBinding.LateCall(WSI, null, "Insert", new object[]
+                                NewLateBinding.LateCall(myRow, null, "Insert", new object[]
                                 {
                                         1
                                 }, new string[]
@@ -268,46 +263,45 @@ namespace _0_ГЛР_DORRERA_24
                         // Month and day are not zero-padded, for example year_3_7, so the folder
                         // names do not sort by date as text. The folder sits under
                         // Выходные_документы in the current directory.
-                        string CВремени =
+                        string myDate =
                             Conversions.ToString(Year(DateAndTime.Now)) + "_" + Conversions.ToString(Month(DateAndTime.Now)) +
                                                  "_" + Conversions.ToString(Day(DateAndTime.Now));
 
                         // The file name is built from the district name passed through
                         // L_program.Кавычки plus the period text from the main form. Two runs for
                         // the same district and period on the same day produce the same path.
-                        object myR = Operators.ConcatenateObject(
+                        object myPath = Operators.ConcatenateObject(
                             Operators.ConcatenateObject(
                                 Operators.ConcatenateObject(
                                     Operators.ConcatenateObject(
-                                        Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + CВремени + "\\ФГИС_04_ГЛР_",
+                                        Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + myDate + "\\ФГИС_04_ГЛР_",
                                         L_program.Кавычки(Conversions.ToString(L_program.rdr[1]))),
                                     "_"), My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text), ".xlsx");
                         // When the path exceeds 255 characters the report is not saved, but the
                         // workbook is still closed and the loop moves on to the next district.
-                        if (Strings.Len(RuntimeHelpers.GetObjectValue(myR)) > 255)
+                        if (Strings.Len(RuntimeHelpers.GetObjectValue(myPath)) > 255)
                         {
                             Interaction.MsgBox("Очень длинный путь установки программы!!! Отчёт не может быть сохранён!!!");
                         }
                         else
                         {
                             // Delete file if exists
-                            if ((Dir(Conversions.ToString(myR), FileAttribute.Normal) ?? "") != "")
-                                Kill(Conversions.ToString(myR));
+                            if ((Dir(Conversions.ToString(myPath), FileAttribute.Normal) ?? "") != "")
+                                Kill(Conversions.ToString(myPath));
 
-                            object WBR = mdlПараметры.myWB;
                             object[] saveArgs = new object[]
                             {
-                                myR
+                                myPath
                             };
                             bool[] saveCopyBack = new bool[]
                             {
                                 true
                             };
-                            NewLateBinding.LateCall(WBR, null, "SaveAs", saveArgs, new string[]
+                            NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", saveArgs, new string[]
                             {
                                 "Filename"
                             }, null, saveCopyBack, true);
-                            if (saveCopyBack[0]) myR = RuntimeHelpers.GetObjectValue(saveArgs[0]);
+                            if (saveCopyBack[0]) myPath = RuntimeHelpers.GetObjectValue(saveArgs[0]);
                         }
 
                         // Passing false closes the workbook without saving again. SaveAs has
@@ -328,7 +322,7 @@ namespace _0_ГЛР_DORRERA_24
                 else
                 {
                     // Open the file
-                    object WB = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(XL, null, "Workbooks",
+                    object XLBooks = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(XL, null, "Workbooks",
                         new object[0], null, null, null));
                     object[] openArgs = new object[]
                     {
@@ -338,13 +332,13 @@ namespace _0_ГЛР_DORRERA_24
                     {
                         true
                     };
-                    object openedWB = NewLateBinding.LateGet(WB, null, "Open", openArgs, new string[]
+                    object WB = NewLateBinding.LateGet(XLBooks, null, "Open", openArgs, new string[]
                     {
                         "filename"
                     }, null, openCopyBack);
                     if (openCopyBack[0]) myFile = (string)Conversions.ChangeType(RuntimeHelpers.GetObjectValue(openArgs[0]), typeof(string));
 
-                    mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(openedWB);
+                    mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(WB);
 
                     // The template sheet is named "4-ГЛР". If the name does not match, the
                     // late-bound call throws and control goes to the catch block.
@@ -363,9 +357,9 @@ namespace _0_ГЛР_DORRERA_24
                                 @" WHERE (((Словарь_СубъектовРФ.КодСубъектаРФ)='" + mySub + "')" +
                                 @" AND ((Словарь_Лесничеств.КодЛесничества)='" + myLesn + "'));";
 
-                    cmdCount = new OleDbCommand(strSQL, cn);
+                    cmd = new OleDbCommand(strSQL, cn);
 
-                    L_program.rdr = cmdCount.ExecuteReader();
+                    L_program.rdr = cmd.ExecuteReader();
                     // Only the first matching row is read. If the subject and district pair is
                     // missing, both names stay empty and the report still gets saved under an
                     // empty district name.
@@ -419,24 +413,23 @@ namespace _0_ГЛР_DORRERA_24
                         @" ORDER BY Данные_4ГЛР.НаименованиеУчЛесничества;";
 
                     count = 0;
-                    cmdCount = new OleDbCommand(strSQL, cn);
-                    rdrCount = cmdCount.ExecuteReader();
+                    cmd = new OleDbCommand(strSQL, cn);
+                    rdrCount = cmd.ExecuteReader();
                     while (rdrCount.Read()) count = checked(count + 1);
                     rdrCount.Close();
 
                     // добавлены строки для создания таблицы для вставки данных
                     if (count > 4)
                     {
-                        int loopTo1 = checked(count - 6);
-                        for (int z = 0; z <= loopTo1; z = checked(z + 1))
+                        for (int z = 0; z <= checked(count - 6); z = checked(z + 1))
                         {
-                            object WSI = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(
+                            object myRow = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(
                                 NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[]
                                 {
                                         19,
                                         1
                                 }, null, null, null), null, "EntireRow", new object[0], null, null, null));
-                            NewLateBinding.LateCall(WSI, null, "Insert", new object[]
+                            NewLateBinding.LateCall(myRow, null, "Insert", new object[]
                             {
                                     1
                             }, new string[]
@@ -460,8 +453,8 @@ namespace _0_ГЛР_DORRERA_24
                         "Заполняется отчёт по лесничеству \r\n" + strЛесничеств;
 
                     strSQL = "SELECT ПериодОтчета.ДатаОтчета FROM ПериодОтчета;";
-                    cmdCount = new OleDbCommand(strSQL, cn);
-                    L_program.rdr = cmdCount.ExecuteReader();
+                    cmd = new OleDbCommand(strSQL, cn);
+                    L_program.rdr = cmd.ExecuteReader();
                     L_program.rdr.Close();
 
                     strSQL =
@@ -483,35 +476,34 @@ namespace _0_ГЛР_DORRERA_24
                         @" ORDER BY Данные_4ГЛР.НаименованиеУчЛесничества;";
                     L_program.CFRXLOut(RuntimeHelpers.GetObjectValue(mdlПараметры.myWS), strSQL, 19, 1);
 
-                    string CВремени =
+                    string myDate =
                         Conversions.ToString(Year(DateAndTime.Now)) + "_" + Conversions.ToString(Month(DateAndTime.Now)) +
                                              "_" + Conversions.ToString(Day(DateAndTime.Now));
 
-                    object myR = Operators.ConcatenateObject(
+                    object myPath = Operators.ConcatenateObject(
                         Operators.ConcatenateObject(
                             Operators.ConcatenateObject(
                                 Operators.ConcatenateObject(
-                                    Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + CВремени + "\\ФГИС_04_ГЛР_",
+                                    Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + myDate + "\\ФГИС_04_ГЛР_",
                                     L_program.Кавычки(strЛесничеств)),
                                 "_"), My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text), ".xlsx");
                     // Any existing report with the same name is removed before SaveAs.
-                    if ((Dir(Conversions.ToString(myR), FileAttribute.Normal) ?? "") != "")
-                        Kill(Conversions.ToString(myR));
+                    if ((Dir(Conversions.ToString(myPath), FileAttribute.Normal) ?? "") != "")
+                        Kill(Conversions.ToString(myPath));
 
-                    object WBR = mdlПараметры.myWB;
                     object[] saveArgs = new object[]
                     {
-                        myR
+                        myPath
                     };
                     bool[] saveCopyBack = new bool[]
                     {
                         true
                     };
-                    NewLateBinding.LateCall(WBR, null, "SaveAs", saveArgs, new string[]
+                    NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", saveArgs, new string[]
                     {
                         "Filename"
                     }, null, saveCopyBack, true);
-                    if (saveCopyBack[0]) myR = RuntimeHelpers.GetObjectValue(saveArgs[0]);
+                    if (saveCopyBack[0]) myPath = RuntimeHelpers.GetObjectValue(saveArgs[0]);
 
                     NewLateBinding.LateCall(mdlПараметры.myWB, null, "close", new object[0], null, null, null, true);
                     mdlПараметры.myWS = null;
@@ -531,11 +523,10 @@ namespace _0_ГЛР_DORRERA_24
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception exc = ex;
                 // On any failure the connection is closed before the message is shown. This path
                 // does not call quit on XL; only L_program.KillEXCEL_V runs.
                 cn.Close();
-                Interaction.MsgBox(exc.Message);
+                Interaction.MsgBox(ex.Message);
                 My.MyProject.Forms.L_Выполнение_ПБ.Close();
                 mdlПараметры.myWS = null;
                 mdlПараметры.myWB = null;
