@@ -20,7 +20,7 @@ namespace _0_ГЛР_DORRERA_24
         public static void L_Форма_17_ФГИС_лесн(string mySub, string myLesn)
         {
             string strSQL = "", myNameSubRF = "", myNameLesn = "", myShablon = "17-ГЛР_шаблон.xlsx", myDate, myPath;
-            short i = 17, j = 1;
+            short j = 1;
             string myPathToShablon;
             short k;
 
@@ -133,7 +133,6 @@ namespace _0_ГЛР_DORRERA_24
                         NewLateBinding.LateCall(mdlПараметры.myWS, null, "select", new object[] { }, null, null, null, true);
                         // Each forestry gets a fresh copy of the template, so the header cells and
                         // the data block are rewritten for every row of the reader.
-                        i = 0;
 
                         // Наименование субъекта РФ
                         NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 11, 4 }, null, null, null), null, "value", new object[] { myNameSubRF }, null, null, false, true);
