@@ -10,43 +10,38 @@ namespace _0_ГЛР_DORRERA_24
 	[StandardModule]
 	internal static partial class L_Отчёты
 	{
-		/// <summary>
-		/// Optimization and inlining are turned off for this method.
-		/// </summary>
 		[MethodImpl(MethodImplOptions.NoOptimization | MethodImplOptions.NoInlining)]
 		public static void L_Форма_14_ФГИС_лесн(string mySub, string myLesn)
 		{
-			OleDbConnection oleDbConnection = new OleDbConnection();
-			oleDbConnection.ConnectionString = string.Format(mdlПараметры.strConnBD, mdlПараметры.strBD);
-			oleDbConnection.Open();
+			OleDbConnection conn = new OleDbConnection();
+			conn.ConnectionString = string.Format(mdlПараметры.strConnBD, mdlПараметры.strBD);
+			conn.Open();
 			try
 			{
-				string text = "";
-				string value = "";
-				string value3 = "";
-				string text2;
-				int num2 = 0;
-				int num3 = 0;
-				OleDbCommand oleDbCommand = new OleDbCommand();
+				string strSQL = "";
+				string myNameSubRF = "";
+				string myNameLesn = "";
+				string myPath;
+				int КолЛесничеств = 0;
+				int count = 0;
+				OleDbCommand cmd = new OleDbCommand();
 				OleDbDataReader reader;
-				string text3 = Directory.GetCurrentDirectory() + "\\Шаблоны\\" + "14-ГЛР_шаблон.xlsx";
+				string myPathToShablon = Directory.GetCurrentDirectory() + "\\Шаблоны\\" + "14-ГЛР_шаблон.xlsx";
 				// Dir returns an empty string when the template is missing, in which case the
 				// method returns before any Excel instance is created.
-				bool flag = Operators.CompareString(FileSystem.Dir(text3, FileAttribute.Normal), "", false) == 0;
-				if (flag)
+				if (Operators.CompareString(FileSystem.Dir(myPathToShablon, FileAttribute.Normal), "", false) == 0)
 				{
 					Interaction.MsgBox("В текущей директории не найден файл шаблона " + "14-ГЛР_шаблон.xlsx", MsgBoxStyle.OkOnly, null);
-					oleDbConnection.Close();
+					conn.Close();
 					return;
 				}
 				L_program.L_СозданиеПапки();
 				// Both a region code and a district code (or "*" for all districts) are required;
 				// either empty aborts before Excel is started.
-				bool flag2 = Operators.CompareString(mySub, "", false) == 0 | Operators.CompareString(myLesn, "", false) == 0;
-				if (flag2)
+				if (Operators.CompareString(mySub, "", false) == 0 | Operators.CompareString(myLesn, "", false) == 0)
 				{
 					Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!", MsgBoxStyle.OkOnly, null);
-					oleDbConnection.Close();
+					conn.Close();
 					return;
 				}
 				// Single quotes are doubled because both codes are pasted directly into SQL text;
@@ -55,44 +50,43 @@ namespace _0_ГЛР_DORRERA_24
 				myLesn = myLesn.Replace("'", "''");
 				// Date part of the output folder name, with no zero padding, so a day in January
 				// gives something like 2024_1_5.
-				string text4 = Conversions.ToString(DateAndTime.Year(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Month(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Day(DateAndTime.Now));
-				object objectValue = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("Excel.Application", ""));
-				text = "SELECT Словарь_СубъектовРФ.НаименованиеСубъектаРФ FROM Словарь_СубъектовРФ  WHERE ((Словарь_СубъектовРФ.КодСубъектаРФ)='" + mySub + "');";
-				oleDbCommand = new OleDbCommand(text, oleDbConnection);
-				L_program.rdr = oleDbCommand.ExecuteReader();
-				// Only the first matching region name is kept; if none matches, value stays empty
-				// and the header cell at row 12 is written blank.
+				string myDate = Conversions.ToString(DateAndTime.Year(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Month(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Day(DateAndTime.Now));
+				object ExcelApp = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("Excel.Application", ""));
+				strSQL = "SELECT Словарь_СубъектовРФ.НаименованиеСубъектаРФ FROM Словарь_СубъектовРФ  WHERE ((Словарь_СубъектовРФ.КодСубъектаРФ)='" + mySub + "');";
+				cmd = new OleDbCommand(strSQL, conn);
+				L_program.rdr = cmd.ExecuteReader();
+				// Only the first matching region name is kept; if none matches, myNameSubRF stays
+				// empty and the header cell at row 12 is written blank.
 				while (L_program.rdr.Read())
 				{
-					value = Conversions.ToString(L_program.rdr[0]);
+					myNameSubRF = Conversions.ToString(L_program.rdr[0]);
 					break;
 				}
 				L_program.rdr.Close();
 				// "*" as the district code means every district in the region; any other value
 				// produces one workbook for that district only.
-				bool flag3 = Operators.CompareString(myLesn, "*", false) == 0;
-				if (flag3)
+				if (Operators.CompareString(myLesn, "*", false) == 0)
 				{
 					My.MyProject.Forms.L_Выполнение_ПБ.Show();
 					// The UNION merges district codes from both data tables, so a district with
 					// rows in only one table still gets a workbook. Duplicates across the two
 					// tables are removed by UNION itself.
-					text = "SELECT distinct Данные_14ГЛР.КодЛесничества FROM Данные_14ГЛР WHERE (((Данные_14ГЛР.КодСубъектаРФ)='" + mySub + "'))union SELECT distinct Данные_14ГЛР_Плюс.КодЛесничества FROM Данные_14ГЛР_Плюс WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='" + mySub + "'));";
-					oleDbCommand = new OleDbCommand(text, oleDbConnection);
-					L_program.rdr = oleDbCommand.ExecuteReader();
+					strSQL = "SELECT distinct Данные_14ГЛР.КодЛесничества FROM Данные_14ГЛР WHERE (((Данные_14ГЛР.КодСубъектаРФ)='" + mySub + "'))union SELECT distinct Данные_14ГЛР_Плюс.КодЛесничества FROM Данные_14ГЛР_Плюс WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='" + mySub + "'));";
+					cmd = new OleDbCommand(strSQL, conn);
+					L_program.rdr = cmd.ExecuteReader();
 					// One workbook is opened, filled, saved and closed per district code.
 					// L_program.rdr stays open across the whole loop, so the inner queries must
 					// use the separate reader variable and must not reassign L_program.rdr.
 					while (L_program.rdr.Read())
 					{
-						mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "Workbooks", new object[0], null, null, null), null, "Open", new object[]
+						mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(ExcelApp, null, "Workbooks", new object[0], null, null, null), null, "Open", new object[]
 						{
-							text3
+							myPathToShablon
 						}, new string[]
 						{
 							"filename"
 						}, null, null));
-						text = string.Concat(new object[]
+						strSQL = string.Concat(new object[]
 						{
 							"SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР.КодЛесничества)='",
 							L_program.rdr[0],
@@ -100,15 +94,15 @@ namespace _0_ГЛР_DORRERA_24
 							mySub,
 							"'));"
 						});
-						oleDbCommand = new OleDbCommand(text, oleDbConnection);
-						reader = oleDbCommand.ExecuteReader();
-						num2 = 0;
+						cmd = new OleDbCommand(strSQL, conn);
+						reader = cmd.ExecuteReader();
+						КолЛесничеств = 0;
 						while (reader.Read())
 						{
-							num2++;
+							КолЛесничеств++;
 						}
 						reader.Close();
-						text = string.Concat(new object[]
+						strSQL = string.Concat(new object[]
 						{
 							"SELECT Словарь_Лесничеств.НаименованиеЛесничества  FROM Словарь_Лесничеств   WHERE (((Словарь_Лесничеств.КодЛесничества)='",
 							L_program.rdr[0],
@@ -116,17 +110,17 @@ namespace _0_ГЛР_DORRERA_24
 							mySub,
 							"'));"
 						});
-						oleDbCommand = new OleDbCommand(text, oleDbConnection);
-						reader = oleDbCommand.ExecuteReader();
+						cmd = new OleDbCommand(strSQL, conn);
+						reader = cmd.ExecuteReader();
 						// The last row wins if the dictionary has several names for the same code;
-						// with none, value3 is empty rather than the previous district's name.
-						value3 = "";
+						// with none, myNameLesn is empty rather than the previous district's name.
+						myNameLesn = "";
 						while (reader.Read())
 						{
-							value3 = Conversions.ToString(reader[0]);
+							myNameLesn = Conversions.ToString(reader[0]);
 						}
 						reader.Close();
-						mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
+						mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(ExcelApp, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
 						{
 							"14-ГЛР"
 						}, null, null, null));
@@ -137,7 +131,7 @@ namespace _0_ГЛР_DORRERA_24
 							3
 						}), "value", CallType.Set, new object[]
 						{
-							value
+							myNameSubRF
 						});
 						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 						{
@@ -145,7 +139,7 @@ namespace _0_ГЛР_DORRERA_24
 							3
 						}), "value", CallType.Set, new object[]
 						{
-							value3
+							myNameLesn
 						});
 						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 						{
@@ -157,32 +151,31 @@ namespace _0_ГЛР_DORRERA_24
 						});
 						// The first data sheet is filled only when at least one joined row exists
 						// for this district; otherwise it keeps the template's empty body.
-						bool flag4 = num2 != 0;
-						if (flag4)
+						if (КолЛесничеств != 0)
 						{
-							text = "SELECT Сп_ОбъектЛС_14.Наименование, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал, Данные_14ГЛР.Выделы, Данные_14ГЛР.Площадь  FROM Сп_ОбъектЛС_14 INNER JOIN Данные_14ГЛР ON Сп_ОбъектЛС_14.КодОбъектаЛС = Данные_14ГЛР.КодОбъектаЛС  WHERE(((Данные_14ГЛР.КодСубъектаРФ) = '{0}') And ((Данные_14ГЛР.КодЛесничества) = '{1}'))  ORDER BY Сп_ОбъектЛС_14.КодСорт, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал;";
-							oleDbCommand = new OleDbCommand(string.Format(text, mySub, L_program.rdr[0]), oleDbConnection);
-							reader = oleDbCommand.ExecuteReader();
-							num3 = 0;
+							strSQL = "SELECT Сп_ОбъектЛС_14.Наименование, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал, Данные_14ГЛР.Выделы, Данные_14ГЛР.Площадь  FROM Сп_ОбъектЛС_14 INNER JOIN Данные_14ГЛР ON Сп_ОбъектЛС_14.КодОбъектаЛС = Данные_14ГЛР.КодОбъектаЛС  WHERE(((Данные_14ГЛР.КодСубъектаРФ) = '{0}') And ((Данные_14ГЛР.КодЛесничества) = '{1}'))  ORDER BY Сп_ОбъектЛС_14.КодСорт, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал;";
+							cmd = new OleDbCommand(string.Format(strSQL, mySub, L_program.rdr[0]), conn);
+							reader = cmd.ExecuteReader();
+							count = 0;
 							while (reader.Read())
 							{
-								num3++;
+								count++;
 							}
 							reader.Close();
 							// The same formatted query is run twice: once above just to count rows
 							// for the grid, then here to write them starting at row 21, column 1.
-							L_program.CFRXLOut(mdlПараметры.myWS, string.Format(text, mySub, L_program.rdr[0]), 21, 1);
+							L_program.CFRXLOut(mdlПараметры.myWS, string.Format(strSQL, mySub, L_program.rdr[0]), 21, 1);
 							Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 							{
 								8,
 								1
 							}), "select", CallType.Method, new object[0]);
-							// Grid spans rows 21 to 21 + num3 - 1 across six columns; for example
+							// Grid spans rows 21 to 21 + count - 1 across six columns; for example
 							// 4 records give rows 21 to 24, columns 1 to 6.
-							L_program.Сетка(mdlПараметры.myWS, 21, 1, 21 + num3 - 1, 6);
+							L_program.Сетка(mdlПараметры.myWS, 21, 1, 21 + count - 1, 6);
 						}
 						mdlПараметры.myWS = null;
-						text = string.Concat(new object[]
+						strSQL = string.Concat(new object[]
 						{
 							"SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР_Плюс INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР_Плюс.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР_Плюс.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР_Плюс.КодЛесничества)='",
 							L_program.rdr[0],
@@ -190,47 +183,44 @@ namespace _0_ГЛР_DORRERA_24
 							mySub,
 							"'));"
 						});
-						oleDbCommand = new OleDbCommand(text, oleDbConnection);
-						reader = oleDbCommand.ExecuteReader();
-						// num2 is reset here because it still holds the count from the first
-						// sheet's check; value3 is overwritten with the district name again, so
-						// the file name uses the last name read.
-						num2 = 0;
+						cmd = new OleDbCommand(strSQL, conn);
+						reader = cmd.ExecuteReader();
+						// КолЛесничеств is reset here because it still holds the count from the
+						// first sheet's check; myNameLesn is overwritten with the district name
+						// again, so the file name uses the last name read.
+						КолЛесничеств = 0;
 						while (reader.Read())
 						{
-							num2++;
-							value3 = Conversions.ToString(reader[0]);
+							КолЛесничеств++;
+							myNameLesn = Conversions.ToString(reader[0]);
 						}
 						reader.Close();
-						mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
+						mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(ExcelApp, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
 						{
 							"14-ГЛР. Часть 2"
 						}, null, null, null));
 						Interaction.CallByName(mdlПараметры.myWS, "select", CallType.Method, new object[0]);
-						bool flag5 = num2 != 0;
-						if (flag5)
+						if (КолЛесничеств != 0)
 						{
-							text = "SELECT Данные_14ГЛР_Плюс.НаименованиеУчЛесничества, Данные_14ГЛР_Плюс.Урочище, Данные_14ГЛР_Плюс.Квартал, Данные_14ГЛР_Плюс.Выделы, Сп_Порода.Наименование, IIf([Аттестация]<>0,'да','нет') AS В1, IIf([Семеношение]<>0,'да','нет') AS В2, Данные_14ГЛР_Плюс.Количество FROM Сп_Порода INNER JOIN Данные_14ГЛР_Плюс ON Сп_Порода.КодПороды = Данные_14ГЛР_Плюс.КодПороды  WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='{0}') AND ((Данные_14ГЛР_Плюс.КодЛесничества)='{1}'));";
-							oleDbCommand = new OleDbCommand(string.Format(text, mySub, L_program.rdr[0]), oleDbConnection);
-							reader = oleDbCommand.ExecuteReader();
-							num3 = 0;
+							strSQL = "SELECT Данные_14ГЛР_Плюс.НаименованиеУчЛесничества, Данные_14ГЛР_Плюс.Урочище, Данные_14ГЛР_Плюс.Квартал, Данные_14ГЛР_Плюс.Выделы, Сп_Порода.Наименование, IIf([Аттестация]<>0,'да','нет') AS В1, IIf([Семеношение]<>0,'да','нет') AS В2, Данные_14ГЛР_Плюс.Количество FROM Сп_Порода INNER JOIN Данные_14ГЛР_Плюс ON Сп_Порода.КодПороды = Данные_14ГЛР_Плюс.КодПороды  WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='{0}') AND ((Данные_14ГЛР_Плюс.КодЛесничества)='{1}'));";
+							cmd = new OleDbCommand(string.Format(strSQL, mySub, L_program.rdr[0]), conn);
+							reader = cmd.ExecuteReader();
+							count = 0;
 							while (reader.Read())
 							{
-								num3++;
+								count++;
 							}
 							reader.Close();
 							// Rows are inserted only when more than one record exists; a single
 							// record fits the template row, and with zero records this branch is
-							// not reached because num2 was zero.
-							bool flag6 = num3 > 1;
-							if (flag6)
+							// not reached because КолЛесничеств was zero.
+							if (count > 1)
 							{
-								int num4 = num3 - 2;
-								for (int i = 0; i <= num4; i++)
+								for (int i = 0; i <= count - 2; i++)
 								{
 									// Each insert at row 6 pushes the template's data row down;
-									// Insert runs num3 - 1 times, so with the template row there
-									// are num3 rows for the records. CopyOrigin 1 copies
+									// Insert runs count - 1 times, so with the template row there
+									// are count rows for the records. CopyOrigin 1 copies
 									// formatting from the row below.
 									NewLateBinding.LateCall(Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 									{
@@ -245,15 +235,15 @@ namespace _0_ГЛР_DORRERA_24
 									}, null, null, true);
 								}
 							}
-							L_program.CFRXLOut(mdlПараметры.myWS, string.Format(text, mySub, L_program.rdr[0]), 6, 1);
+							L_program.CFRXLOut(mdlПараметры.myWS, string.Format(strSQL, mySub, L_program.rdr[0]), 6, 1);
 							Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 							{
 								8,
 								1
 							}), "select", CallType.Method, new object[0]);
-							// Grid spans rows 6 to 6 + num3 - 1 across eight columns, matching the
+							// Grid spans rows 6 to 6 + count - 1 across eight columns, matching the
 							// eight selected fields; 3 records give rows 6 to 8.
-							L_program.Сетка(mdlПараметры.myWS, 6, 1, 6 + num3 - 1, 8);
+							L_program.Сетка(mdlПараметры.myWS, 6, 1, 6 + count - 1, 8);
 						}
 						mdlПараметры.myWS = null;
 						// The first sheet is selected before saving so the file opens on it.
@@ -261,18 +251,17 @@ namespace _0_ГЛР_DORRERA_24
 						{
 							1
 						}), "select", CallType.Method, new object[0]);
-						text2 = string.Concat(new object[]
+						myPath = string.Concat(new object[]
 						{
-							Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + text4 + "\\ФГИС_14_ГЛР_",
-							L_program.Кавычки(value3),
+							Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + myDate + "\\ФГИС_14_ГЛР_",
+							L_program.Кавычки(myNameLesn),
 							"_",
 							My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text,
 							".xlsx"
 						});
 						// Paths longer than 255 characters are refused and the workbook is closed
 						// unsaved, so that district gets no output file.
-						bool flag7 = Strings.Len(text2) > 255;
-						if (flag7)
+						if (Strings.Len(myPath) > 255)
 						{
 							Interaction.MsgBox("Очень длинный путь установки программы!!! Отчёт не может быть сохранён!!!", MsgBoxStyle.OkOnly, null);
 						}
@@ -280,14 +269,13 @@ namespace _0_ГЛР_DORRERA_24
 						{
 							// An existing file with the same name is deleted first so SaveAs does
 							// not stop on an overwrite prompt.
-							bool flag8 = Operators.CompareString(FileSystem.Dir(text2, FileAttribute.Normal), "", false) != 0;
-							if (flag8)
+							if (Operators.CompareString(FileSystem.Dir(myPath, FileAttribute.Normal), "", false) != 0)
 							{
-								FileSystem.Kill(text2);
+								FileSystem.Kill(myPath);
 							}
 							NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", new object[]
 							{
-								text2
+								myPath
 							}, new string[]
 							{
 								"Filename"
@@ -305,33 +293,33 @@ namespace _0_ГЛР_DORRERA_24
 				}
 				else
 				{
-					mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "Workbooks", new object[0], null, null, null), null, "Open", new object[]
+					mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(ExcelApp, null, "Workbooks", new object[0], null, null, null), null, "Open", new object[]
 					{
-						text3
+						myPathToShablon
 					}, new string[]
 					{
 						"filename"
 					}, null, null));
-					text = "SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР.КодЛесничества)='" + myLesn + "') AND ((Данные_14ГЛР.КодСубъектаРФ)='" + mySub + "'));";
-					oleDbCommand = new OleDbCommand(text, oleDbConnection);
-					reader = oleDbCommand.ExecuteReader();
-					num2 = 0;
+					strSQL = "SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР.КодЛесничества)='" + myLesn + "') AND ((Данные_14ГЛР.КодСубъектаРФ)='" + mySub + "'));";
+					cmd = new OleDbCommand(strSQL, conn);
+					reader = cmd.ExecuteReader();
+					КолЛесничеств = 0;
 					while (reader.Read())
 					{
-						num2++;
+						КолЛесничеств++;
 					}
 					reader.Close();
-					mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
+					mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(ExcelApp, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
 					{
 						"14-ГЛР"
 					}, null, null, null));
 					Interaction.CallByName(mdlПараметры.myWS, "select", CallType.Method, new object[0]);
-					text = "SELECT Словарь_Лесничеств.НаименованиеЛесничества  FROM Словарь_Лесничеств   WHERE (((Словарь_Лесничеств.КодЛесничества)='" + myLesn + "') AND ((Словарь_Лесничеств.КодСубъектаРФ)='" + mySub + "'));";
-					oleDbCommand = new OleDbCommand(text, oleDbConnection);
-					reader = oleDbCommand.ExecuteReader();
+					strSQL = "SELECT Словарь_Лесничеств.НаименованиеЛесничества  FROM Словарь_Лесничеств   WHERE (((Словарь_Лесничеств.КодЛесничества)='" + myLesn + "') AND ((Словарь_Лесничеств.КодСубъектаРФ)='" + mySub + "'));";
+					cmd = new OleDbCommand(strSQL, conn);
+					reader = cmd.ExecuteReader();
 					while (reader.Read())
 					{
-						value3 = Conversions.ToString(reader[0]);
+						myNameLesn = Conversions.ToString(reader[0]);
 					}
 					reader.Close();
 					Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
@@ -340,7 +328,7 @@ namespace _0_ГЛР_DORRERA_24
 						3
 					}), "value", CallType.Set, new object[]
 					{
-						value
+						myNameSubRF
 					});
 					Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 					{
@@ -348,7 +336,7 @@ namespace _0_ГЛР_DORRERA_24
 						3
 					}), "value", CallType.Set, new object[]
 					{
-						value3
+						myNameLesn
 					});
 					Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 					{
@@ -358,59 +346,55 @@ namespace _0_ГЛР_DORRERA_24
 					{
 						My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text
 					});
-					bool flag9 = num2 != 0;
-					if (flag9)
+					if (КолЛесничеств != 0)
 					{
-						text = "SELECT Сп_ОбъектЛС_14.Наименование, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал, Данные_14ГЛР.Выделы, Данные_14ГЛР.Площадь  FROM Сп_ОбъектЛС_14 INNER JOIN Данные_14ГЛР ON Сп_ОбъектЛС_14.КодОбъектаЛС = Данные_14ГЛР.КодОбъектаЛС  WHERE(((Данные_14ГЛР.КодСубъектаРФ) = '{0}') And ((Данные_14ГЛР.КодЛесничества) = '{1}'))  ORDER BY Сп_ОбъектЛС_14.КодСорт, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал;";
-						oleDbCommand = new OleDbCommand(string.Format(text, mySub, myLesn), oleDbConnection);
-						reader = oleDbCommand.ExecuteReader();
-						num3 = 0;
+						strSQL = "SELECT Сп_ОбъектЛС_14.Наименование, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал, Данные_14ГЛР.Выделы, Данные_14ГЛР.Площадь  FROM Сп_ОбъектЛС_14 INNER JOIN Данные_14ГЛР ON Сп_ОбъектЛС_14.КодОбъектаЛС = Данные_14ГЛР.КодОбъектаЛС  WHERE(((Данные_14ГЛР.КодСубъектаРФ) = '{0}') And ((Данные_14ГЛР.КодЛесничества) = '{1}'))  ORDER BY Сп_ОбъектЛС_14.КодСорт, Данные_14ГЛР.НаименованиеУчЛесничества, Данные_14ГЛР.Урочище, Данные_14ГЛР.Квартал;";
+						cmd = new OleDbCommand(string.Format(strSQL, mySub, myLesn), conn);
+						reader = cmd.ExecuteReader();
+						count = 0;
 						while (reader.Read())
 						{
-							num3++;
+							count++;
 						}
 						reader.Close();
-						L_program.CFRXLOut(mdlПараметры.myWS, string.Format(text, mySub, myLesn), 21, 1);
+						L_program.CFRXLOut(mdlПараметры.myWS, string.Format(strSQL, mySub, myLesn), 21, 1);
 						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 						{
 							8,
 							1
 						}), "select", CallType.Method, new object[0]);
-						L_program.Сетка(mdlПараметры.myWS, 21, 1, 21 + num3 - 1, 6);
+						L_program.Сетка(mdlПараметры.myWS, 21, 1, 21 + count - 1, 6);
 					}
 					mdlПараметры.myWS = null;
-					text = "SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР_Плюс INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР_Плюс.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР_Плюс.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР_Плюс.КодЛесничества)='" + myLesn + "') AND ((Данные_14ГЛР_Плюс.КодСубъектаРФ)='" + mySub + "'));";
-					oleDbCommand = new OleDbCommand(text, oleDbConnection);
-					reader = oleDbCommand.ExecuteReader();
-					num2 = 0;
+					strSQL = "SELECT DISTINCT Словарь_Лесничеств.НаименованиеЛесничества  FROM Данные_14ГЛР_Плюс INNER JOIN Словарь_Лесничеств ON (Данные_14ГЛР_Плюс.КодЛесничества = Словарь_Лесничеств.КодЛесничества) AND (Данные_14ГЛР_Плюс.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ)  WHERE (((Данные_14ГЛР_Плюс.КодЛесничества)='" + myLesn + "') AND ((Данные_14ГЛР_Плюс.КодСубъектаРФ)='" + mySub + "'));";
+					cmd = new OleDbCommand(strSQL, conn);
+					reader = cmd.ExecuteReader();
+					КолЛесничеств = 0;
 					while (reader.Read())
 					{
-						num2++;
-						value3 = Conversions.ToString(reader[0]);
+						КолЛесничеств++;
+						myNameLesn = Conversions.ToString(reader[0]);
 					}
 					reader.Close();
-					mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(objectValue, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
+					mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(ExcelApp, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
 					{
 						"14-ГЛР. Часть 2"
 					}, null, null, null));
 					Interaction.CallByName(mdlПараметры.myWS, "select", CallType.Method, new object[0]);
-					bool flag10 = num2 != 0;
-					if (flag10)
+					if (КолЛесничеств != 0)
 					{
-						text = "SELECT Данные_14ГЛР_Плюс.НаименованиеУчЛесничества, Данные_14ГЛР_Плюс.Урочище, Данные_14ГЛР_Плюс.Квартал, Данные_14ГЛР_Плюс.Выделы, Сп_Порода.Наименование, IIf([Аттестация]<>0,'да','нет') AS В1, IIf([Семеношение]<>0,'да','нет') AS В2, Данные_14ГЛР_Плюс.Количество FROM Сп_Порода INNER JOIN Данные_14ГЛР_Плюс ON Сп_Порода.КодПороды = Данные_14ГЛР_Плюс.КодПороды  WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='{0}') AND ((Данные_14ГЛР_Плюс.КодЛесничества)='{1}'));";
-						oleDbCommand = new OleDbCommand(string.Format(text, mySub, myLesn), oleDbConnection);
-						reader = oleDbCommand.ExecuteReader();
-						num3 = 0;
+						strSQL = "SELECT Данные_14ГЛР_Плюс.НаименованиеУчЛесничества, Данные_14ГЛР_Плюс.Урочище, Данные_14ГЛР_Плюс.Квартал, Данные_14ГЛР_Плюс.Выделы, Сп_Порода.Наименование, IIf([Аттестация]<>0,'да','нет') AS В1, IIf([Семеношение]<>0,'да','нет') AS В2, Данные_14ГЛР_Плюс.Количество FROM Сп_Порода INNER JOIN Данные_14ГЛР_Плюс ON Сп_Порода.КодПороды = Данные_14ГЛР_Плюс.КодПороды  WHERE (((Данные_14ГЛР_Плюс.КодСубъектаРФ)='{0}') AND ((Данные_14ГЛР_Плюс.КодЛесничества)='{1}'));";
+						cmd = new OleDbCommand(string.Format(strSQL, mySub, myLesn), conn);
+						reader = cmd.ExecuteReader();
+						count = 0;
 						while (reader.Read())
 						{
-							num3++;
+							count++;
 						}
 						reader.Close();
-						bool flag11 = num3 > 1;
-						if (flag11)
+						if (count > 1)
 						{
-							int num4 = num3 - 2;
-							for (int j = 0; j <= num4; j++)
+							for (int j = 0; j <= count - 2; j++)
 							{
 								NewLateBinding.LateCall(Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 								{
@@ -427,8 +411,8 @@ namespace _0_ГЛР_DORRERA_24
 						}
 						// Here the grid is drawn before the cell selection, the reverse of the
 						// all-districts branch; the order has no effect on the written data.
-						L_program.CFRXLOut(mdlПараметры.myWS, string.Format(text, mySub, myLesn), 6, 1);
-						L_program.Сетка(mdlПараметры.myWS, 6, 1, 6 + num3 - 1, 8);
+						L_program.CFRXLOut(mdlПараметры.myWS, string.Format(strSQL, mySub, myLesn), 6, 1);
+						L_program.Сетка(mdlПараметры.myWS, 6, 1, 6 + count - 1, 8);
 						Interaction.CallByName(Interaction.CallByName(mdlПараметры.myWS, "cells", CallType.Get, new object[]
 						{
 							8,
@@ -440,29 +424,27 @@ namespace _0_ГЛР_DORRERA_24
 					{
 						1
 					}), "select", CallType.Method, new object[0]);
-					text2 = string.Concat(new object[]
+					myPath = string.Concat(new object[]
 					{
-						Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + text4 + "\\ФГИС_14_ГЛР_",
-						L_program.Кавычки(value3),
+						Directory.GetCurrentDirectory() + "\\Выходные_документы\\" + myDate + "\\ФГИС_14_ГЛР_",
+						L_program.Кавычки(myNameLesn),
 						"_",
 						My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text,
 						".xlsx"
 					});
-					bool flag12 = Strings.Len(text2) > 255;
-					if (flag12)
+					if (Strings.Len(myPath) > 255)
 					{
 						Interaction.MsgBox("Очень длинный путь установки программы!!! Отчёт не может быть сохранён!!!", MsgBoxStyle.OkOnly, null);
 					}
 					else
 					{
-						bool flag13 = Operators.CompareString(FileSystem.Dir(text2, FileAttribute.Normal), "", false) != 0;
-						if (flag13)
+						if (Operators.CompareString(FileSystem.Dir(myPath, FileAttribute.Normal), "", false) != 0)
 						{
-							FileSystem.Kill(text2);
+							FileSystem.Kill(myPath);
 						}
 						NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", new object[]
 						{
-							text2
+							myPath
 						}, new string[]
 						{
 							"Filename"
@@ -477,10 +459,10 @@ namespace _0_ГЛР_DORRERA_24
 				}
 				// Excel is quit and then any remaining Excel processes are killed, so a stray
 				// instance does not hold the template or output files.
-				NewLateBinding.LateCall(objectValue, null, "quit", new object[0], null, null, null, true);
-				objectValue = null;
+				NewLateBinding.LateCall(ExcelApp, null, "quit", new object[0], null, null, null, true);
+				ExcelApp = null;
 				L_program.KillEXCEL_V(true);
-				oleDbConnection.Close();
+				conn.Close();
 			}
 			catch (Exception ex)
 			{
@@ -488,9 +470,8 @@ namespace _0_ГЛР_DORRERA_24
 				// globals cleared and Excel killed; the workbook is not saved and the open reader is
 				// left for the kill and close to release.
 				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
-				oleDbConnection.Close();
-				Interaction.MsgBox(ex2.Message, MsgBoxStyle.OkOnly, null);
+				conn.Close();
+				Interaction.MsgBox(ex.Message, MsgBoxStyle.OkOnly, null);
 				My.MyProject.Forms.L_Выполнение_ПБ.Close();
 				mdlПараметры.myWS = null;
 				mdlПараметры.myWB = null;
