@@ -12,31 +12,31 @@ namespace _0_ГЛР_DORRERA_24
 		[MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
 		public static void L_Форма_8_ФГИС_лесн(string mySub, string myLesn)
 		{
-			OleDbConnection oleDbConnection = new OleDbConnection();
+			OleDbConnection conn = new OleDbConnection();
 			// The connection string is a format pattern with the database path substituted into
 			// it; the connection is opened before the try, so a failure to open is not caught
 			// here.
-			oleDbConnection.ConnectionString = string.Format(mdlПараметры.strConnBD, mdlПараметры.strBD);
-			oleDbConnection.Open();
+			conn.ConnectionString = string.Format(mdlПараметры.strConnBD, mdlПараметры.strBD);
+			conn.Open();
 			try
 			{
 				string cmdText = "";
 				int row = 1;
 				string templatePath = Directory.GetCurrentDirectory() + "\\Шаблоны" + "\\" + "08-ГЛР_шаблон.xlsx";
-				OleDbCommand oleDbCommand = new OleDbCommand();
+				OleDbCommand cmd = new OleDbCommand();
 				string subjectName = "";
 				string forestryName = "";
 				if (Operators.CompareString(FileSystem.Dir(templatePath, FileAttribute.Normal), "", false) == 0)
 				{
 					Interaction.MsgBox("В текущей директории не найден файл шаблона " + "08-ГЛР_шаблон.xlsx");
-					oleDbConnection.Close();
+					conn.Close();
 					return;
 				}
 				L_program.L_СозданиеПапки();
 				if (Operators.CompareString(mySub, "", false) == 0 | Operators.CompareString(myLesn, "", false) == 0)
 				{
 					Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!");
-					oleDbConnection.Close();
+					conn.Close();
 					return;
 				}
 				// Single quotes are doubled because the subject code, unlike in the other queries,
@@ -49,9 +49,9 @@ namespace _0_ГЛР_DORRERA_24
 				if (Operators.CompareString(myLesn, "*", false) == 0)
 				{
 					cmdText = "SELECT Словарь_СубъектовРФ.НаименованиеСубъектаРФ FROM Словарь_СубъектовРФ  WHERE ((Словарь_СубъектовРФ.КодСубъектаРФ)=?);";
-					oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);
-					oleDbCommand.Parameters.AddWithValue("@sub", mySub);
-					L_program.rdr = oleDbCommand.ExecuteReader();
+					cmd = new OleDbCommand(cmdText, conn);
+					cmd.Parameters.AddWithValue("@sub", mySub);
+					L_program.rdr = cmd.ExecuteReader();
 					while (L_program.rdr.Read())
 					{
 						subjectName = Conversions.ToString(L_program.rdr[0]);
@@ -65,17 +65,17 @@ namespace _0_ГЛР_DORRERA_24
 					// The first pass only counts rows; the count is not used further on, and the
 					// same query is run again because an OleDb reader can be read only once.
 					int forestryCount = 0;
-					oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);
-					oleDbCommand.Parameters.AddWithValue("@sub", mySub);
-					L_program.rdr = oleDbCommand.ExecuteReader();
+					cmd = new OleDbCommand(cmdText, conn);
+					cmd.Parameters.AddWithValue("@sub", mySub);
+					L_program.rdr = cmd.ExecuteReader();
 					while (L_program.rdr.Read())
 					{
 						forestryCount++;
 					}
 					L_program.rdr.Close();
-					oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);
-					oleDbCommand.Parameters.AddWithValue("@sub", mySub);
-					L_program.rdr = oleDbCommand.ExecuteReader();
+					cmd = new OleDbCommand(cmdText, conn);
+					cmd.Parameters.AddWithValue("@sub", mySub);
+					L_program.rdr = cmd.ExecuteReader();
 					// Each forestry reopens the template from disk, so every workbook starts from
 					// blank cells and values from the previous forestry never carry over.
 					while (L_program.rdr.Read())
@@ -289,10 +289,10 @@ namespace _0_ГЛР_DORRERA_24
 					// is not found both stay empty and the report is still produced with blank
 					// headers.
 					cmdText = "SELECT Словарь_СубъектовРФ.НаименованиеСубъектаРФ, Словарь_Лесничеств.НаименованиеЛесничества  FROM Словарь_СубъектовРФ INNER JOIN Словарь_Лесничеств ON Словарь_СубъектовРФ.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ  WHERE (((Словарь_СубъектовРФ.КодСубъектаРФ)=?) AND ((Словарь_Лесничеств.КодЛесничества)=?));";
-					oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);
-					oleDbCommand.Parameters.AddWithValue("@sub", mySub);
-					oleDbCommand.Parameters.AddWithValue("@lesn", myLesn);
-					L_program.rdr = oleDbCommand.ExecuteReader();
+					cmd = new OleDbCommand(cmdText, conn);
+					cmd.Parameters.AddWithValue("@sub", mySub);
+					cmd.Parameters.AddWithValue("@lesn", myLesn);
+					L_program.rdr = cmd.ExecuteReader();
 					while (L_program.rdr.Read())
 					{
 						subjectName = Conversions.ToString(L_program.rdr[0]);
@@ -305,8 +305,8 @@ namespace _0_ГЛР_DORRERA_24
 					// This reader over the report period table is opened but never read; it is
 					// closed at once.
 					cmdText = "SELECT ПериодОтчета.ДатаОтчета FROM ПериодОтчета;";
-					oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);
-					L_program.rdr = oleDbCommand.ExecuteReader();
+					cmd = new OleDbCommand(cmdText, conn);
+					L_program.rdr = cmd.ExecuteReader();
 					L_program.rdr.Close();
 					mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(NewLateBinding.LateGet(excelApp, null, "ActiveWorkbook", new object[0], null, null, null), null, "Sheets", new object[]
 					{
@@ -431,16 +431,15 @@ namespace _0_ГЛР_DORRERA_24
 				NewLateBinding.LateCall(excelApp, null, "quit", new object[0], null, null, null, true);
 				excelApp = null;
 				L_program.KillEXCEL_V(true);
-				oleDbConnection.Close();
+				conn.Close();
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
 				// On any error the connection is closed, the message is shown, the progress form
 				// is closed, the workbook globals are cleared and Excel processes are ended.
-				oleDbConnection.Close();
-				Interaction.MsgBox(ex2.Message);
+				conn.Close();
+				Interaction.MsgBox(ex.Message);
 				My.MyProject.Forms.L_Выполнение_ПБ.Close();
 				mdlПараметры.myWS = null;
 				mdlПараметры.myWB = null;
