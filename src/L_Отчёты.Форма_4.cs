@@ -11,10 +11,6 @@ namespace _0_ГЛР_DORRERA_24
 {
     internal static partial class L_Отчёты
     {
-        /// <summary>
-        /// NoInlining and NoOptimization keep this method as its own frame and turn off JIT
-        /// optimization for it.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
         public static void L_Форма_4_ФГИС_лесн(string mySub, string myLesn)
         {
