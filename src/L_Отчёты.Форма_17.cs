@@ -133,7 +133,6 @@ namespace _0_ГЛР_DORRERA_24
                         NewLateBinding.LateCall(mdlПараметры.myWS, null, "select", new object[] { }, null, null, null, true);
                         // Each forestry gets a fresh copy of the template, so the header cells and
                         // the data block are rewritten for every row of the reader.
-
                         // Наименование субъекта РФ
                         NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 11, 4 }, null, null, null), null, "value", new object[] { myNameSubRF }, null, null, false, true);
                         // Наименование лесничества
